@@ -1491,9 +1491,7 @@ namespace DSS.DictationXMLLib
         internal DictationXML(string targetFileName, WorkItemKind objectKind)
         {
             fileName = targetFileName;
-            // The target path must contain a backslash. Otherwise LastIndexOf gives -1 and
-            // Substring throws.
-            folderPath = targetFileName.Substring(0, targetFileName.LastIndexOf(@"\"));
+            folderPath = System.IO.Path.GetDirectoryName(targetFileName);
 
             myFileName = GetManagementFileName(targetFileName);
 
@@ -1509,7 +1507,7 @@ namespace DSS.DictationXMLLib
         internal DictationXML(string targetFileName)
         {
             fileName = targetFileName;
-            folderPath = targetFileName.Substring(0, targetFileName.LastIndexOf(@"\"));
+            folderPath = System.IO.Path.GetDirectoryName(targetFileName);
 
             myFileName = GetManagementFileName(targetFileName);
 
@@ -5824,7 +5822,7 @@ namespace DSS.DictationXMLLib
             if (pathNodeText != "" && fileNameNodeText != "")
             {
                 sb = new StringBuilder(pathNodeText);
-                sb.Append(@"\");
+                sb.Append(System.IO.Path.DirectorySeparatorChar);
                 sb.Append(fileNameNodeText);
                 return sb.ToString();
             }
@@ -5849,13 +5847,12 @@ namespace DSS.DictationXMLLib
             }
             string pathNodeText = "";
             string fileNameNodeText = "";
-            // A non-empty value must contain a backslash with text on both sides, for example
-            // "C:\a\b.doc" becomes "C:\a" and "b.doc". An empty string writes empty path and name
-            // elements.
+            // A non-empty value must have a folder and a file name, for example "C:\a\b.doc"
+            // becomes "C:\a" and "b.doc". An empty string writes empty path and name elements.
             if (filePathString != null && filePathString != "")
             {
-                pathNodeText = filePathString.Substring(0, filePathString.LastIndexOf(@"\"));
-                fileNameNodeText = filePathString.Substring(filePathString.LastIndexOf(@"\") + 1);
+                pathNodeText = System.IO.Path.GetDirectoryName(filePathString);
+                fileNameNodeText = System.IO.Path.GetFileName(filePathString);
                 if (pathNodeText == null || pathNodeText == "" || fileNameNodeText == null || fileNameNodeText == "")
                 {
                     return false;

@@ -683,7 +683,7 @@ namespace DSS.FileOperationLib
                                 // comment name. For example, "C:\\in\\a.dss" with comment "a.txt"
                                 // gives "C:\\in\\a.txt". Without a backslash, the index is -1 and
                                 // the result is the name alone.
-                                indexTmp = sendItemSetMail.SendItem.LastIndexOf('\\');
+                                indexTmp = sendItemSetMail.SendItem.Length - System.IO.Path.GetFileName(sendItemSetMail.SendItem).Length - 1;
                                 sendItemSetMail.InstructionComment = sendItemSetMail.SendItem.Substring(0, indexTmp + 1) + item.InstructionCommentName;
                                 if (sendItemList.Count > 0)
                                 {
@@ -719,7 +719,7 @@ namespace DSS.FileOperationLib
                                 sendItemSetFtp.SendItem = item.FilePath;
                                 sendItemSetFtp.ManagementFile = DictationXML.GetManagementFileName(item.FilePath);
                                 int indexTmp = -1;
-                                indexTmp = sendItemSetFtp.SendItem.LastIndexOf('\\');
+                                indexTmp = sendItemSetFtp.SendItem.Length - System.IO.Path.GetFileName(sendItemSetFtp.SendItem).Length - 1;
                                 sendItemSetFtp.InstructionComment = sendItemSetFtp.SendItem.Substring(0, indexTmp + 1) + item.InstructionCommentName;
                                 if (sendItemList.Count > 0)
                                 {

@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.IO;
 namespace DSS.FileOperationLib
 {
-    using Log = DSS.FileOperationLib.Log.Logging;
+    using DSS.FileOperationLib.Log;
     using DictationXMLLib;
     using OptionManagement;
     using FolderLib;
@@ -32,7 +32,7 @@ namespace DSS.FileOperationLib
             // produces the confirmation dialog.
             if (result != ResultCode.ProcSuccess)
             {
-                Log.Error(CLASSNAME, "EncryptItemInFolder", "Invalid folder to encrypt.");
+                Logging.Error(CLASSNAME, "EncryptItemInFolder", "Invalid folder to encrypt.");
                 return false;
             }
 
@@ -165,14 +165,14 @@ namespace DSS.FileOperationLib
             // At least one list is required; either one alone is accepted.
             if (dictationList == null && documentList == null)
             {
-                Log.Error(CLASSNAME, "DecryptItems", ResultCode.PRMInValid.ToString());
+                Logging.Error(CLASSNAME, "DecryptItems", ResultCode.PRMInValid.ToString());
                 return ResultCode.PRMInValid;
             }
 
             ResultCode result = this.IsValidFolderToDecrypt(targetFolder);
             if (result != ResultCode.ProcSuccess)
             {
-                Log.Error(CLASSNAME, "DecryptItems", "Invalid folder to decrypt.");
+                Logging.Error(CLASSNAME, "DecryptItems", "Invalid folder to decrypt.");
                 return result;
             }
 
@@ -180,14 +180,14 @@ namespace DSS.FileOperationLib
             // the same time.
             if (this.IsWorking(command))
             {
-                Log.Warn(CLASSNAME, "DecryptItems", msgWorking);
+                Logging.Warn(CLASSNAME, "DecryptItems", msgWorking);
                 return ResultCode.ProcServiceBusy;
             }
 
-            Log.Info(CLASSNAME,"DecryptItems"
-                                    , Log.Args(
+            Logging.Info(CLASSNAME,"DecryptItems"
+                                    , Logging.Args(
                                                     command
-												    , Log.Str(targetFolder.TargetPath)
+												    , Logging.Str(targetFolder.TargetPath)
 												    , dictationList
 												    , documentList
                                                     , started));	
@@ -206,7 +206,7 @@ namespace DSS.FileOperationLib
             CommandProc.DecryptFileCommand asyncCommand = new DSS.FileOperationLib.CommandProc.DecryptFileCommand(started, command);
             if (!asyncCommand.Start(param, true))
             {
-                Log.Error(CLASSNAME, "DecryptItems", msgAsyncCommandStartError);
+                Logging.Error(CLASSNAME, "DecryptItems", msgAsyncCommandStartError);
                 return ResultCode.ProcCriticalErrorOccurred;
             }
 
@@ -235,12 +235,12 @@ namespace DSS.FileOperationLib
             if (srcFolderList == null ||
                 destFolderList == null) // dictationListがnullのときは、ユーザにDictationを選択させる
             {
-                Log.Error(CLASSNAME, "DownloadItems", ResultCode.PRMInValid.ToString());
+                Logging.Error(CLASSNAME, "DownloadItems", ResultCode.PRMInValid.ToString());
                 return ResultCode.PRMInValid;
             }
             if (command == AsyncCommand.DownloadFilesFromDevice && dictationList == null)
             {
-                Log.Error(CLASSNAME, "DownloadItems", ResultCode.PRMInValid.ToString());
+                Logging.Error(CLASSNAME, "DownloadItems", ResultCode.PRMInValid.ToString());
                 return ResultCode.PRMInValid;
             }
 
@@ -250,7 +250,7 @@ namespace DSS.FileOperationLib
                 this.IsWorking(AsyncCommand.DownloadFilesFromDevice) ||
                 this.IsWorking(AsyncCommand.AutoDownloadFromDevice))
             {
-                Log.Warn(CLASSNAME, "DownloadItems", msgWorking);
+                Logging.Warn(CLASSNAME, "DownloadItems", msgWorking);
                 return ResultCode.ProcServiceBusy;
             }
 
@@ -281,7 +281,7 @@ namespace DSS.FileOperationLib
                 }
             }
             strLog += "Args <----------";
-            Log.Debug(CLASSNAME, "DownloadItems", strLog);
+            Logging.Debug(CLASSNAME, "DownloadItems", strLog);
             #endregion ログ
 
 
@@ -382,7 +382,7 @@ namespace DSS.FileOperationLib
             #endregion ダウンロード関連のオプション
 
             logStr += "Options <----------";
-            Log.Debug(CLASSNAME, "DownloadItems", logStr);
+            Logging.Debug(CLASSNAME, "DownloadItems", logStr);
 
             #endregion オプション設定
 
@@ -391,7 +391,7 @@ namespace DSS.FileOperationLib
             CommandProc.DownloadDictationCommand asyncCommand = new DSS.FileOperationLib.CommandProc.DownloadDictationCommand(started, command);
             if (!asyncCommand.Start(param, true))
             {
-                Log.Error(CLASSNAME, "DownloadItems", msgAsyncCommandStartError);
+                Logging.Error(CLASSNAME, "DownloadItems", msgAsyncCommandStartError);
                 return ResultCode.ProcCriticalErrorOccurred;
             }
 
@@ -421,19 +421,19 @@ namespace DSS.FileOperationLib
             // Either dictationList or fileList is enough; destFolder is always required.
             if ((dictationList == null && fileList == null) || destFolder == null)
             {
-                Log.Error(CLASSNAME, "UploadItems", ResultCode.PRMInValid.ToString());
+                Logging.Error(CLASSNAME, "UploadItems", ResultCode.PRMInValid.ToString());
                 return ResultCode.PRMInValid;
             }
             // Upload into a virtual folder is refused and reported as ProcServiceBusy.
             if (IsVirtualFolder(destFolder.FolderType))
             {
-                Log.Error(CLASSNAME, "UploadItems", msgVirtualFolder);
+                Logging.Error(CLASSNAME, "UploadItems", msgVirtualFolder);
                 return ResultCode.ProcServiceBusy;
             }
 
             if (this.IsWorking(AsyncCommand.UploadToDevice))
             {
-                Log.Warn(CLASSNAME, "UploadItems", msgWorking);
+                Logging.Warn(CLASSNAME, "UploadItems", msgWorking);
                 return ResultCode.ProcServiceBusy;
             }
 
@@ -441,12 +441,12 @@ namespace DSS.FileOperationLib
             // not logged here.
             if (srcFolder != null)
             {
-                Log.Info(CLASSNAME, "UploadItems"
-                                    , Log.Args(
-                                                    Log.Str(srcFolder.TargetPath)
+                Logging.Info(CLASSNAME, "UploadItems"
+                                    , Logging.Args(
+                                                    Logging.Str(srcFolder.TargetPath)
 												    , dictationList
                                                     , fileList
-												    , Log.Str(destFolder.TargetPath)
+												    , Logging.Str(destFolder.TargetPath)
 												    , started));
             }
 
@@ -473,7 +473,7 @@ namespace DSS.FileOperationLib
             CommandProc.UploadDictationCommand asyncCommand = new DSS.FileOperationLib.CommandProc.UploadDictationCommand(started);
             if (!asyncCommand.Start(param, true))
             {
-                Log.Error(CLASSNAME, "UploadItems", msgAsyncCommandStartError);
+                Logging.Error(CLASSNAME, "UploadItems", msgAsyncCommandStartError);
                 return ResultCode.ProcCriticalErrorOccurred;
             }
 
@@ -499,7 +499,7 @@ namespace DSS.FileOperationLib
             commandSpec = null;
             if (parentFolder == null || dictationList == null)
             {
-                Log.Error(CLASSNAME, "RestoreItems", ResultCode.PRMInValid.ToString());
+                Logging.Error(CLASSNAME, "RestoreItems", ResultCode.PRMInValid.ToString());
                 return ResultCode.PRMInValid;
             }
             // Restore reads items only from the backup, FTP, e-mail and recycle-bin folders; any
@@ -509,13 +509,13 @@ namespace DSS.FileOperationLib
                 parentFolder.FolderType != FolderType.DictationEmail && 
                 parentFolder.FolderType != FolderType.RecycleBox)
             {
-                Log.Error(CLASSNAME, "RestoreItems", ResultCode.OutOfPCTargetFolder.ToString());
+                Logging.Error(CLASSNAME, "RestoreItems", ResultCode.OutOfPCTargetFolder.ToString());
                 return ResultCode.OutOfPCTargetFolder;
             }
 
-            Log.Info(CLASSNAME, "RestoreItems"
-                                    , Log.Args(
-                                                  Log.Str(parentFolder.TargetPath)
+            Logging.Info(CLASSNAME, "RestoreItems"
+                                    , Logging.Args(
+                                                  Logging.Str(parentFolder.TargetPath)
 											      , dictationList
                                                   , started));	
 
@@ -533,7 +533,7 @@ namespace DSS.FileOperationLib
                 if (folder == null ||
                     folder.WorkItems == null)
                 {
-				    Log.Error(CLASSNAME, "RestoreItems", "Get source folder:" + Log.Str(parentFolder.TargetPath));
+				    Logging.Error(CLASSNAME, "RestoreItems", "Get source folder:" + Logging.Str(parentFolder.TargetPath));
                     return ResultCode.ProcCriticalErrorOccurred;
                 }
 
@@ -571,7 +571,7 @@ namespace DSS.FileOperationLib
                     if (srcWIP == null ||
                         string.IsNullOrEmpty(srcWIP.OriginalLocation))
                     {
-                        Log.Warn(CLASSNAME, "RestoreItems", "No OriginalLocation.");
+                        Logging.Warn(CLASSNAME, "RestoreItems", "No OriginalLocation.");
                         continue;
                     }
 
@@ -579,7 +579,7 @@ namespace DSS.FileOperationLib
                     Folder dstFolder = this.GetFolder(Path.GetDirectoryName(srcWIP.OriginalLocation));
                     if (dstFolder == null)
                     {
-					    Log.Warn(CLASSNAME, "RestoreItems", "Get dest folder :" + Path.GetDirectoryName(srcWIP.OriginalLocation));
+					    Logging.Warn(CLASSNAME, "RestoreItems", "Get dest folder :" + Path.GetDirectoryName(srcWIP.OriginalLocation));
                         AddErrorItemList(ref errorItemList, srcWIP, ResultCode.ProcRestoreDestFolderNotExist);
                         continue;
                     }
@@ -587,7 +587,7 @@ namespace DSS.FileOperationLib
                     //復元先に指定されたのが、機器フォルダ等ならパスが正しくてもスキップ
                     if (dstFolder is DeviceFolder)
                     {
-                        Log.Warn(CLASSNAME, "RestoreItems", "Dest folder is Device. :" + Path.GetDirectoryName(srcWIP.OriginalLocation));
+                        Logging.Warn(CLASSNAME, "RestoreItems", "Dest folder is Device. :" + Path.GetDirectoryName(srcWIP.OriginalLocation));
                         AddErrorItemList(ref errorItemList, srcWIP, ResultCode.ProcRestoreDestFolderNotExist);
                         continue;
                     }
@@ -596,7 +596,7 @@ namespace DSS.FileOperationLib
                     //getDstFolderではごみ箱のパスを取得できない可能性がある
                     if (!Directory.Exists(Path.GetDirectoryName(srcWIP.OriginalLocation)))
                     {
-                        Log.Warn(CLASSNAME, "RestoreItems", "Dest folder is not exists. :" + Path.GetDirectoryName(srcWIP.OriginalLocation));
+                        Logging.Warn(CLASSNAME, "RestoreItems", "Dest folder is not exists. :" + Path.GetDirectoryName(srcWIP.OriginalLocation));
                         AddErrorItemList(ref errorItemList, srcWIP, ResultCode.ProcRestoreDestFolderNotExist);
                         continue;
                     }

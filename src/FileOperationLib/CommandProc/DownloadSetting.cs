@@ -1,0 +1,9 @@
+namespace DSS.FileOperationLib.CommandProc
+{
+    /// <summary>Which dictations of a recorder a download takes.</summary>
+    internal enum DownloadSetting
+    {
+        ALL,
+        COMPLETED,
+    }
+}

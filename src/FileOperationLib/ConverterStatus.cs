@@ -1,0 +1,11 @@
+namespace DSS.FileOperationLib
+{
+    /// <summary>State of a FormatConverter run.</summary>
+    internal enum ConverterStatus
+    {
+        Unprocessing,
+        Processing,
+        Interruption,
+        Complete,
+    }
+}

@@ -1,0 +1,11 @@
+namespace DSS.FileOperationLib
+{
+    /// <summary>
+    /// Send / receive method of an item.
+    /// </summary>
+    public enum SendReceiveMethod
+    {
+        EMail,
+        FTP,
+    }
+}

@@ -1,0 +1,14 @@
+using OptionManagement;
+
+namespace DSS.FileOperationLib
+{
+    /// <summary>
+    /// One queued folder-setting change (see OptionManagerDataChange).
+    /// </summary>
+    internal struct UPDATEFOLDER
+    {
+        public OptionManagerEventArgs.ChangeOperation Operation;
+        public CfgFdFolder FolderBefore;
+        public CfgFdFolder FolderAfter;
+    }
+}
