@@ -30,7 +30,7 @@ namespace DSS.FileOperationLib
         internal FileOperationProcessor Processor { get; private set; }
 
         /// <summary>An asynchronous command (download, upload, decrypt ...) ended with this result</summary>
-        public event Action<AsyncCommand, ResultCode> AsyncCommandCompleted;
+        public event Action<AsyncCommand, ResultCode, List<CommandProc.ERROR_WORKITEM>> AsyncCommandCompleted;
 
         /// <summary>Items or folders changed; the sender is the SyncNotify telling what</summary>
         public event EventHandler SyncNotified;
@@ -252,12 +252,12 @@ namespace DSS.FileOperationLib
 
         #region Notices
 
-        internal void OnAsyncCommandCompleted(AsyncCommand command, ResultCode result)
+        internal void OnAsyncCommandCompleted(AsyncCommand command, ResultCode result, List<CommandProc.ERROR_WORKITEM> errorItems)
         {
-            Action<AsyncCommand, ResultCode> handler = this.AsyncCommandCompleted;
+            Action<AsyncCommand, ResultCode, List<CommandProc.ERROR_WORKITEM>> handler = this.AsyncCommandCompleted;
             if (handler != null)
             {
-                handler(command, result);
+                handler(command, result, errorItems);
             }
         }
 

@@ -218,7 +218,7 @@ namespace DSS.FileOperationLib
             FileOperation operation = FileOperation.Instance;
             if (operation != null)
             {
-                operation.OnAsyncCommandCompleted(command, result);
+                operation.OnAsyncCommandCompleted(command, result, errorItems);
             }
         }
 

@@ -10,6 +10,7 @@ using DSS.DictationLib;
 using DSS.DictationXMLLib;
 using DSS.DssFormat;
 using DSS.FileOperationLib;
+using DSS.FileOperationLib.CommandProc;
 using DSS.FolderLib;
 using OptionManagement;
 using Xunit;
@@ -105,7 +106,7 @@ namespace DSS.Tests
             ResultCode completed = ResultCode.FILE_OPE_INTERNAL_ERROR;
             using (ManualResetEvent ended = new ManualResetEvent(false))
             {
-                Action<AsyncCommand, ResultCode> handler = (c, r) => { completed = r; ended.Set(); };
+                Action<AsyncCommand, ResultCode, List<ERROR_WORKITEM>> handler = (c, r, e) => { completed = r; ended.Set(); };
                 FileOperation.Instance.AsyncCommandCompleted += handler;
                 // A command tells its end just before it leaves the table of running commands.
                 CommandSpecification spec;

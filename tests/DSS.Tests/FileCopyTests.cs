@@ -122,12 +122,14 @@ namespace DSS.Tests
             ((Button)form.Controls.Find(button, true)[0]).PerformClick();
         }
 
+        private static List<ERROR_WORKITEM> lastErrorItems;
+
         private static ResultCode RunCommand(Func<ResultCode> start)
         {
             ResultCode completed = ResultCode.FILE_OPE_INTERNAL_ERROR;
             using (ManualResetEvent ended = new ManualResetEvent(false))
             {
-                Action<AsyncCommand, ResultCode> handler = (c, r) => { completed = r; ended.Set(); };
+                Action<AsyncCommand, ResultCode, List<ERROR_WORKITEM>> handler = (c, r, e) => { completed = r; lastErrorItems = e; ended.Set(); };
                 FileOperation.Instance.AsyncCommandCompleted += handler;
                 Assert.Equal(ResultCode.ProcSuccess, start());
                 Assert.True(ended.WaitOne(TimeSpan.FromSeconds(60)));
@@ -307,6 +309,7 @@ namespace DSS.Tests
             using (Answer("PasswordDialog", f => { f.Controls.Find("passwordText", true)[0].Text = "bad"; Click(f, "okButton"); }))
             {
                 Assert.Equal(ResultCode.FILE_OPE_PASSWORD_ERROR, RunCommand(() => FileOperation.Instance.DecryptItems(AsyncCommand.Unknown, folderC, list, null, DateTime.Now, out spec)));
+                Assert.Equal("rec.$dss", Assert.Single(lastErrorItems).item.FileName);
             }
             Assert.Equal(new[] { "rec.$dss", "rec.$dss.xml" }, Directory.GetFiles(this.Dir("Folder C")).Select(Path.GetFileName).OrderBy(n => n));
 

@@ -8,6 +8,7 @@ using DSS.DictationLib;
 using DSS.DictationXMLLib;
 using DSS.DssFormat;
 using DSS.FileOperationLib;
+using DSS.FileOperationLib.CommandProc;
 using DSS.FolderLib;
 using OptionManagement;
 using Xunit;
@@ -66,7 +67,7 @@ namespace DSS.Tests
             ResultCode completed = ResultCode.FILE_OPE_INTERNAL_ERROR;
             using (ManualResetEvent ended = new ManualResetEvent(false))
             {
-                Action<AsyncCommand, ResultCode> handler = (c, r) => { if (c == AsyncCommand.UploadToDevice) { completed = r; ended.Set(); } };
+                Action<AsyncCommand, ResultCode, List<ERROR_WORKITEM>> handler = (c, r, e) => { if (c == AsyncCommand.UploadToDevice) { completed = r; ended.Set(); } };
                 FileOperation.Instance.AsyncCommandCompleted += handler;
                 CommandSpecification spec;
                 Assert.Equal(ResultCode.ProcSuccess, FileOperation.Instance.UploadItems(source, dictations, files, dest, effect, DateTime.Now, out spec));

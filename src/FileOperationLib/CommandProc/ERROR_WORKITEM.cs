@@ -3,9 +3,9 @@ using DSS.DictationLib;
 namespace DSS.FileOperationLib.CommandProc
 {
     /// <summary>An item an asynchronous command could not process, with the reason.</summary>
-    internal struct ERROR_WORKITEM
+    public struct ERROR_WORKITEM
     {
-        internal ResultCode code;
-        internal WorkItemProperties item;
+        public ResultCode code;
+        public WorkItemProperties item;
     }
 }

@@ -124,7 +124,7 @@ namespace DSS.FileOperationLib.CommandProc
                 {
                     return;
                 }
-                this.Post(() => this.form.Close());
+                this.Post(() => { this.form.Enabled = true; this.form.Close(); });
                 if (thread != Thread.CurrentThread)
                 {
                     thread.Join();
