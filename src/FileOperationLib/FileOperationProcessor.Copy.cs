@@ -11,8 +11,7 @@ using OptionManagement;
 namespace DSS.FileOperationLib
 {
     /// <summary>
-    /// Members of FileOperationProcessor that belong to later work: copy / encrypt / decrypt
-    /// helpers, restore, download, upload, folder-setting changes, auto refresh.
+    /// Members of FileOperationProcessor for copying, encrypting and decrypting items.
     /// </summary>
     internal partial class FileOperationProcessor
     {
@@ -154,7 +153,7 @@ namespace DSS.FileOperationLib
 
         #endregion
 
-        #region Restore
+        #region Cache
 
         internal static WorkItemProperties GetWorkItemPropertiesFromCache(Folder folder, string path)
         {
