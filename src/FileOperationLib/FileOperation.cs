@@ -47,6 +47,7 @@ namespace DSS.FileOperationLib
                 Instance = operation;
                 lock (operation.sync)
                 {
+                    UtilityLib.AppEnvironment.SetComponentType(moduleType == ModuleType.TranscriptionModule ? UtilityLib.ComponentType.TranscriptionModule : UtilityLib.ComponentType.DictationModule);
                     operation.Processor = new FileOperationProcessor(optionManager, moduleType);
                     operation.Processor.LoadPCFolderTree();
                     operation.Processor.UpdateAutoRefreshTimer(false, 10);

@@ -38,7 +38,7 @@ namespace DSS.FileOperationLib
 
             //folderを取得
             Folder folder;
-            if (targetFolderRef.FolderType == FolderType.SubFolder)
+            if (targetFolderRef.FolderType == FolderType.SubFolder || targetFolderRef.FolderType == FolderType.CustomFolder)
             {
                 folder = this.GetFolder(targetFolderRef.IDString);
             }

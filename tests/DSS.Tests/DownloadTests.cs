@@ -149,6 +149,25 @@ namespace DSS.Tests
         }
 
         [Fact]
+        public void TheBackupOfADownloadRestoresIntoItsFolder()
+        {
+            this.Settings(s => s.Folders.Single(f => f.uiType == (uint)FolderType.FolderA).uiAutoBackup = 1);
+            this.Recording("DSS_FLDA", "a.dss", "ALICE");
+            this.Start();
+            FolderReference src = this.Source("DSS_FLDA", FolderType.FolderA);
+            List<DictationReference> items;
+            FileOperationProcessor.GetDeviceFolderItemsList(src, out items, false);
+            Assert.Equal(ResultCode.SUCCESS, Download(AsyncCommand.DownloadFilesFromDevice, new List<FolderReference> { src }, new List<FolderReference> { Ref(FolderType.FolderA) }, items));
+            File.Delete(this.Pc("Folder A", "a.dss"));
+            File.Delete(this.Pc("Folder A", "a.dss.xml"));
+
+            CommandSpecification spec;
+            Assert.Equal(ResultCode.ProcSuccess, FileOperation.Instance.RestoreItems(Ref(FolderType.Backup), List(FolderType.Backup), DateTime.Now, out spec));
+
+            Assert.True(File.Exists(this.Pc("Folder A", "a.dss")));
+        }
+
+        [Fact]
         public void DownloadAllDeletesTheOriginalsOnceConfirmed()
         {
             this.Settings(s => { s.CfgWfDownload.uiDeleteDeleteOriginal = 1; s.CfgWfDownload.uiDeleteDisplayConfirmationDialog = 1; });

@@ -386,6 +386,7 @@ namespace DSS.FileOperationLib.CommandProc
                 backupItem.InstructionCommentName = System.IO.Path.GetFileName(FileOperationUtilities.GetInstructionCommentFileName(dest));
             }
             backupItem.BackupDate = DateTime.Now;
+            backupItem.OriginalLocation = item.FilePath;
             DictationXMLLib.DictationXML xml = new DictationXMLLib.DictationXML(backupItem.FilePath, backupItem.ObjectKind);
             xml.Lock();
             try
