@@ -101,7 +101,8 @@ namespace DSS.Tests
             return list;
         }
 
-        private static ResultCode Download(AsyncCommand command, List<FolderReference> src, List<FolderReference> dest, List<DictationReference> items)
+        /// <summary>Runs a download to its end; with notice, closes the download-finished notice as a person would.</summary>
+        private static ResultCode Download(AsyncCommand command, List<FolderReference> src, List<FolderReference> dest, List<DictationReference> items, bool notice = true)
         {
             ResultCode completed = ResultCode.FILE_OPE_INTERNAL_ERROR;
             using (ManualResetEvent ended = new ManualResetEvent(false))
@@ -120,7 +121,32 @@ namespace DSS.Tests
                 Assert.True(ended.WaitOne(TimeSpan.FromSeconds(60)));
                 FileOperation.Instance.AsyncCommandCompleted -= handler;
             }
+            if (notice)
+            {
+                CloseNotice();
+            }
             return completed;
+        }
+
+        /// <summary>
+        /// Waits for the notice that the recorder may be disconnected and clicks its OK button (on
+        /// its own thread), then waits until it is gone, so no window of an earlier test stays open.
+        /// </summary>
+        private static void CloseNotice()
+        {
+            DateTime limit = DateTime.Now.AddSeconds(10);
+            Form form;
+            while ((form = Application.OpenForms.Cast<Form>().ToArray().FirstOrDefault(f => f.Name == "ShowDownloadFinished" && f.Visible)) == null)
+            {
+                Assert.True(DateTime.Now < limit, "No download-finished notice");
+                Thread.Sleep(20);
+            }
+            form.Invoke(new Action(((Button)form.Controls.Find("buttonOK", true)[0]).PerformClick));
+            while (!form.IsDisposed)
+            {
+                Assert.True(DateTime.Now < limit, "The download-finished notice stays open");
+                Thread.Sleep(20);
+            }
         }
 
         [Fact]
@@ -231,7 +257,7 @@ namespace DSS.Tests
             int jobNumber = List(FolderType.FolderA).Single().JobNumber;
 
             // A second download finds the same file and neither asks nor copies.
-            Assert.Equal(ResultCode.SUCCESS, Download(AsyncCommand.DownloadFromDevice, src, dest, null));
+            Assert.Equal(ResultCode.SUCCESS, Download(AsyncCommand.DownloadFromDevice, src, dest, null, false));
 
             Assert.Equal(jobNumber, List(FolderType.FolderA).Single().JobNumber);
             Assert.Equal(new[] { "a.dss", "a.dss.xml" }, Directory.GetFiles(Path.GetDirectoryName(this.Pc("Folder A", "a.dss"))).Select(Path.GetFileName).OrderBy(n => n));
