@@ -681,7 +681,7 @@ namespace DSS.FileOperationLib
                                 int indexTmp = -1;
                                 // The comment path is the dictation's directory plus the recorded
                                 // comment name. For example, "C:\\in\\a.dss" with comment "a.txt"
-                                // gives "C:\\in\\a.txt". Without a backslash, the index is -1 and
+                                // gives "C:\\in\\a.txt". Without a folder, the index is -1 and
                                 // the result is the name alone.
                                 indexTmp = sendItemSetMail.SendItem.Length - System.IO.Path.GetFileName(sendItemSetMail.SendItem).Length - 1;
                                 sendItemSetMail.InstructionComment = sendItemSetMail.SendItem.Substring(0, indexTmp + 1) + item.InstructionCommentName;

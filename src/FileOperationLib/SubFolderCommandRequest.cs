@@ -8,13 +8,6 @@ namespace DSS.FileOperationLib
     /// </summary>
     internal class SubFolderCommandRequest
     {
-        public SubFolderCommandRequest()
-        {
-            this.AddFolders = new List<string>();
-            this.RemoveFolders = new List<string>();
-            this.RenameFolders = new List<RenameInfo>();
-        }
-
         public List<string> AddFolders { get; private set; }
         public List<string> RemoveFolders { get; private set; }
         public List<RenameInfo> RenameFolders { get; private set; }

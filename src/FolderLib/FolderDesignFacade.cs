@@ -173,15 +173,6 @@ namespace DSS.FolderLib
             }
         }
 
-        /// <summary>The first folder of a type (the fixed folders have one each).</summary>
-        public FolderManageInfo GetFolder(FolderType type)
-        {
-            lock (this.sync)
-            {
-                return this.folders.Find(f => f.InnerType == type);
-            }
-        }
-
         /// <summary>The folders whose parent is designId.</summary>
         public List<FolderManageInfo> GetChildren(uint designId)
         {

@@ -309,26 +309,16 @@ namespace DSS.PlayerLib
 			file.Save(path);
 		}
 
-		// Output settings: there is no sound output here, so they are only kept.
-		private string speakerDevice;
-		private int volume;
-		private bool mute;
-		private int speedControl;
-		private int toneControl;
-		private int noiseCancel;
-		private int channelSeparator;
-		private string microphoneDevice;
-		private int microphoneLevel;
-
-		public void SetSpeakerDevice(string name) { speakerDevice = name; }
-		public void SetVolume(int volume) { this.volume = volume; }
-		public void SetMute(bool mute) { this.mute = mute; }
-		public void SetSpeedControlValue(int value) { speedControl = value; }
-		public void SetToneControlValue(int value, int max) { toneControl = value; }
-		public void SetNoiseCancelValue(int value) { noiseCancel = value; }
-		public void SetChannelSeparatorValue(int value) { channelSeparator = value; }
-		public void SetMicrophoneDevice(string name) { microphoneDevice = name; }
-		public void SetMicrophoneLevel(int level) { microphoneLevel = level; }
+		// Output settings: there is no sound output here, so they change nothing.
+		public void SetSpeakerDevice(string name) { }
+		public void SetVolume(int volume) { }
+		public void SetMute(bool mute) { }
+		public void SetSpeedControlValue(int value) { }
+		public void SetToneControlValue(int value, int max) { }
+		public void SetNoiseCancelValue(int value) { }
+		public void SetChannelSeparatorValue(int value) { }
+		public void SetMicrophoneDevice(string name) { }
+		public void SetMicrophoneLevel(int level) { }
 
 		private void Run(int newSpeed)
 		{
