@@ -138,20 +138,7 @@ namespace DSS.FileOperationLib
             }
             lock (this.sync)
             {
-                DictationXML xml = new DictationXML(item.FilePath, item.ObjectKind);
-                xml.Lock();
-                try
-                {
-                    if (xml.LoadFromManageFile())
-                    {
-                        xml.InstructionCommentName = string.Empty;
-                        xml.Save(item);
-                    }
-                }
-                finally
-                {
-                    xml.Unlock();
-                }
+                FileOperationUtilities.UpdateManageFile(item, xml => xml.InstructionCommentName = string.Empty);
                 item.InstructionCommentName = string.Empty;
                 Folder folder = this.Processor.GetFolder(item.FolderPath);
                 if (folder != null)

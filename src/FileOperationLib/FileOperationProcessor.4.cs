@@ -569,21 +569,11 @@ namespace DSS.FileOperationLib
             prop.PlaybackPosition = voiceItem.PlaybackPosition;
             if (saveManageFile)
             {
-                DictationXML xml = new DictationXML(prop.FilePath, prop.ObjectKind);
-                xml.Lock();
-                try
+                FileOperationUtilities.UpdateManageFile(prop, xml =>
                 {
-                    if (xml.LoadFromManageFile())
-                    {
-                        xml.JobNumber = prop.JobNumber;
-                        xml.PlaybackPosition = prop.PlaybackPosition;
-                        xml.Save(prop);
-                    }
-                }
-                finally
-                {
-                    xml.Unlock();
-                }
+                    xml.JobNumber = prop.JobNumber;
+                    xml.PlaybackPosition = prop.PlaybackPosition;
+                });
             }
         }
 

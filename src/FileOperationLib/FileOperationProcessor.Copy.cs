@@ -130,20 +130,7 @@ namespace DSS.FileOperationLib
                 return;
             }
             item.EncryptedLocation = encrypted ? item.FolderPath : string.Empty;
-            DictationXML xml = new DictationXML(item.FilePath, item.ObjectKind);
-            xml.Lock();
-            try
-            {
-                if (xml.LoadFromManageFile())
-                {
-                    xml.EncryptedLocation = item.EncryptedLocation;
-                    xml.Save(item);
-                }
-            }
-            finally
-            {
-                xml.Unlock();
-            }
+            FileOperationUtilities.UpdateManageFile(item, xml => xml.EncryptedLocation = item.EncryptedLocation);
         }
 
         internal string GetOfflinePath(Folder folder)

@@ -61,20 +61,7 @@ namespace DSS.FileOperationLib
                         continue;
                     }
                     linkedItem.LinkFilePath = newPath;
-                    DictationXML xml = new DictationXML(linkedItem.FilePath, linkedItem.ObjectKind);
-                    xml.Lock();
-                    try
-                    {
-                        if (xml.LoadFromManageFile())
-                        {
-                            xml.LinkFilePath = newPath;
-                            xml.Save(linkedItem);
-                        }
-                    }
-                    finally
-                    {
-                        xml.Unlock();
-                    }
+                    FileOperationUtilities.UpdateManageFile(linkedItem, xml => xml.LinkFilePath = newPath);
                     changed = true;
                 }
             }

@@ -164,21 +164,33 @@ namespace DSS.FileOperationLib
             }
             if (saveManageFile)
             {
-                DictationXML xml = new DictationXML(item.FilePath, item.ObjectKind);
-                xml.Lock();
-                try
+                UpdateManageFile(item, xml =>
                 {
-                    if (xml.LoadFromManageFile())
-                    {
-                        xml.DictationProcess = item.DictationProcess;
-                        xml.DictationStatus = item.DictationStatus;
-                        xml.Save(item);
-                    }
-                }
-                finally
+                    xml.DictationProcess = item.DictationProcess;
+                    xml.DictationStatus = item.DictationStatus;
+                });
+            }
+        }
+
+        /// <summary>
+        /// Changes the item's management file, when it can be loaded, under its lock, and saves it
+        /// with the item.
+        /// </summary>
+        internal static void UpdateManageFile(WorkItemProperties item, Action<DictationXML> change)
+        {
+            DictationXML xml = new DictationXML(item.FilePath, item.ObjectKind);
+            xml.Lock();
+            try
+            {
+                if (xml.LoadFromManageFile())
                 {
-                    xml.Unlock();
+                    change(xml);
+                    xml.Save(item);
                 }
+            }
+            finally
+            {
+                xml.Unlock();
             }
         }
 

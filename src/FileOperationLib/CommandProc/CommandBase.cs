@@ -306,22 +306,12 @@ namespace DSS.FileOperationLib.CommandProc
             dest.AuthorID = src.AuthorID;
             dest.WorkTypeID = src.WorkTypeID;
             dest.Notes = src.Notes;
-            DictationXMLLib.DictationXML xml = new DictationXMLLib.DictationXML(dest.FilePath, dest.ObjectKind);
-            xml.Lock();
-            try
+            FileOperationUtilities.UpdateManageFile(dest, xml =>
             {
-                if (xml.LoadFromManageFile())
-                {
-                    xml.AuthorID = dest.AuthorID;
-                    xml.WorkTypeID = dest.WorkTypeID;
-                    xml.Notes = dest.Notes;
-                    xml.Save(dest);
-                }
-            }
-            finally
-            {
-                xml.Unlock();
-            }
+                xml.AuthorID = dest.AuthorID;
+                xml.WorkTypeID = dest.WorkTypeID;
+                xml.Notes = dest.Notes;
+            });
         }
 
         /// <summary>Renames a downloaded item after the download rename format.</summary>
