@@ -14,6 +14,7 @@ using DSS.FileOperationLib.CommandProc;
 using DSS.FolderLib;
 using OptionManagement;
 using Xunit;
+using static DSS.Tests.Library;
 
 namespace DSS.Tests
 {
@@ -85,20 +86,6 @@ namespace DSS.Tests
         private FolderReference Source(string folder, FolderType type)
         {
             return new FolderReference(Path.Combine(this.recorder, folder), type);
-        }
-
-        private static FolderReference Ref(FolderType type)
-        {
-            FolderReference folder;
-            FileOperation.Instance.GetFolder(out folder, type);
-            return folder;
-        }
-
-        private static List<DictationReference> List(FolderType type)
-        {
-            List<DictationReference> list;
-            FileOperation.Instance.GetAllDictations(Ref(type), null, out list);
-            return list;
         }
 
         /// <summary>Runs a download to its end; with notice, closes the download-finished notice as a person would.</summary>

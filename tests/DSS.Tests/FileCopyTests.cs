@@ -13,6 +13,7 @@ using DSS.FileOperationLib.CommandProc;
 using DSS.FolderLib;
 using OptionManagement;
 using Xunit;
+using static DSS.Tests.Library;
 
 namespace DSS.Tests
 {
@@ -64,20 +65,6 @@ namespace DSS.Tests
         private string Dir(string folder)
         {
             return Path.Combine(this.settingsFolder, "Data", "Dictation", folder);
-        }
-
-        private static FolderReference Ref(FolderType type)
-        {
-            FolderReference folder;
-            FileOperation.Instance.GetFolder(out folder, type);
-            return folder;
-        }
-
-        private static List<DictationReference> List(FolderType type)
-        {
-            List<DictationReference> list;
-            FileOperation.Instance.GetAllDictations(Ref(type), null, out list);
-            return list;
         }
 
         private void Start()

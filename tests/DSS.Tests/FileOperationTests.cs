@@ -10,6 +10,7 @@ using DSS.FileOperationLib;
 using DSS.FolderLib;
 using OptionManagement;
 using Xunit;
+using static DSS.Tests.Library;
 
 namespace DSS.Tests
 {
@@ -43,15 +44,6 @@ namespace DSS.Tests
             return path;
         }
 
-        private static List<DictationReference> ListFolder(FolderType type)
-        {
-            FolderReference folder;
-            List<DictationReference> list;
-            FileOperation.Instance.GetFolder(out folder, type);
-            FileOperation.Instance.GetAllDictations(folder, null, out list);
-            return list;
-        }
-
         [Fact]
         public void StartListsExactlyTheDictationsWithManagementFilesAndJobNumbers()
         {
@@ -68,7 +60,7 @@ namespace DSS.Tests
 
             FileOperation.Start(new OptionManager(this.settingsFolder), ModuleType.TranscriptionModule);
 
-            List<DictationReference> items = ListFolder(FolderType.FolderA);
+            List<DictationReference> items = List(FolderType.FolderA);
             Assert.Equal(new[] { "a.dss", "b.dss" }, items.Select(i => i.FileName).OrderBy(n => n));
             Assert.All(items, i => Assert.NotEqual(0, i.JobNumber));
             Assert.True(File.Exists(DictationXML.GetManagementFileName(plain)));
@@ -111,7 +103,7 @@ namespace DSS.Tests
 
             FileOperation.Start(new OptionManager(this.settingsFolder), ModuleType.TranscriptionModule);
 
-            Assert.Equal("a.dss", ListFolder(FolderType.FolderA).Single().FileName);
+            Assert.Equal("a.dss", List(FolderType.FolderA).Single().FileName);
             WorkItemProperties saved;
             Assert.True(new DictationXML(path).LoadFromManageFile(out saved));
         }

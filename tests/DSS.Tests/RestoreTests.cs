@@ -12,6 +12,7 @@ using DSS.FolderLib;
 using OptionManagement;
 using DictationStatus = DSS.DictationLib.DictationStatus;
 using Xunit;
+using static DSS.Tests.Library;
 
 namespace DSS.Tests
 {
@@ -54,20 +55,6 @@ namespace DSS.Tests
             };
             new DictationXML(path, WorkItemKind.Dictation).SaveAll(item);
             return path;
-        }
-
-        private static FolderReference Ref(FolderType type)
-        {
-            FolderReference folder;
-            FileOperation.Instance.GetFolder(out folder, type);
-            return folder;
-        }
-
-        private static List<DictationReference> List(FolderType type)
-        {
-            List<DictationReference> list;
-            FileOperation.Instance.GetAllDictations(Ref(type), null, out list);
-            return list;
         }
 
         private static ResultCode Restore(FolderType from)
