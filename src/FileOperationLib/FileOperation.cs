@@ -84,9 +84,17 @@ namespace DSS.FileOperationLib
             folder = found != null ? new FolderReference(found.TargetPath, found.MyFolderType) : null;
         }
 
-        /// <summary>Dictations of the folder (filter: none is applied, pass null)</summary>
+        /// <summary>
+        /// Dictations of the folder, or of a folder of an attached recorder as its files and their
+        /// headers give them (filter: none is applied, pass null)
+        /// </summary>
         public void GetAllDictations(FolderReference folder, object filter, out List<DictationReference> list)
         {
+            if (folder != null && this.Processor.IsDeviceFolder(folder.TargetPath.PathIs))
+            {
+                FileOperationProcessor.GetDeviceFolderItemsList(folder, out list, false);
+                return;
+            }
             list = new List<DictationReference>();
             foreach (WorkItemProperties item in this.GetItems(folder, WorkItemKind.Dictation))
             {

@@ -460,6 +460,7 @@ namespace DSS.FileOperationLib
                 {
                     prop.FileFormat = header.FileFormat;
                     prop.RecordingTime = header.RecTimeLength;
+                    prop.AuthorID = header.AuthorID;
                 }
             }
             string comment = FileOperationUtilities.GetInstructionCommentFileName(file.FullName);

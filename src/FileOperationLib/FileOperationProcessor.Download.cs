@@ -18,9 +18,6 @@ namespace DSS.FileOperationLib
     /// </summary>
     internal partial class FileOperationProcessor
     {
-        /// <summary>Header field of a recorder's dictation holding its author ID.</summary>
-        private const string HEADER_AUTHOR_ID = "AuthorID";
-
         #region Folders and references
 
         /// <summary>Folder of the tree at path (its ID string); null when the tree has none.</summary>
@@ -125,21 +122,6 @@ namespace DSS.FileOperationLib
                 if (!MakeNewWorkItemPropertyFromOriginalFile(path, FoldersTargetFile.Dictation, extensions, makeManageFile, out item))
                 {
                     continue;
-                }
-                try
-                {
-                    if (DssFile.IsDssFile(path))
-                    {
-                        string author;
-                        if (DssFile.Load(path).Fields.TryGetValue(HEADER_AUTHOR_ID, out author))
-                        {
-                            item.AuthorID = author;
-                        }
-                    }
-                }
-                catch (Exception ex)
-                {
-                    Logging.Warn(CLASSNAME, "GetDeviceFolderItemsList", path, ex);
                 }
                 list.Add(new DictationReference(item));
             }

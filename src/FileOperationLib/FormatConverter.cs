@@ -32,9 +32,6 @@ namespace DSS.FileOperationLib
         private volatile int progress;
         private volatile bool stop;
 
-        /// <summary>Result of the last run (NORMAL when it completed).</summary>
-        internal ResultCode Result { get; private set; }
-
         /// <summary>Sets up the conversion of src to dest in format.</summary>
         internal ResultCode Preparation(DictationReference dest, DictationReference src, string password, AudioFormat format)
         {
@@ -69,7 +66,7 @@ namespace DSS.FileOperationLib
             return ResultCode.NORMAL;
         }
 
-        /// <summary>Starts the conversion; with wait, returns when it has ended.</summary>
+        /// <summary>Starts the conversion on its own thread (wait: not used, the caller passes false).</summary>
         internal ResultCode Start(bool wait)
         {
             if (this.files.Count == 0 || this.status == ConverterStatus.Processing)
@@ -82,11 +79,6 @@ namespace DSS.FileOperationLib
             this.thread = new Thread(this.Convert);
             this.thread.IsBackground = true;
             this.thread.Start();
-            if (wait)
-            {
-                this.thread.Join();
-                return this.Result;
-            }
             return ResultCode.NORMAL;
         }
 
@@ -190,7 +182,6 @@ namespace DSS.FileOperationLib
                     FileOperationUtilities.DeleteFile(new FileInfo(path));
                 }
             }
-            this.Result = result;
             this.progress = result == ResultCode.NORMAL ? 100 : this.progress;
             this.status = result == ResultCode.NORMAL ? ConverterStatus.Complete : ConverterStatus.Interruption;
         }

@@ -199,9 +199,9 @@ namespace DSS.FolderLib
         }
 
         /// <summary>
-        /// The directory of the subfolder designId moves to newPath (moveDirectory: moved here;
-        /// otherwise it is there already). It and the subfolders below it keep their design ids at
-        /// their new paths; with rescan the subfolders are registered again at once.
+        /// The directory of the subfolder designId has moved to newPath (moveDirectory: not used,
+        /// every caller has moved it and passes false). It and the subfolders below it keep their
+        /// design ids at their new paths; with rescan the subfolders are registered again at once.
         /// </summary>
         public void ChangeFolderPath(uint designId, string newPath, bool moveDirectory, bool rescan)
         {
@@ -212,10 +212,6 @@ namespace DSS.FolderLib
             }
             string oldPath = info.FolderPath;
             newPath = FolderPathPlastic(newPath);
-            if (moveDirectory)
-            {
-                Directory.Move(oldPath, newPath);
-            }
             lock (this.sync)
             {
                 foreach (string path in this.subFolderIds.Keys.ToList())

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 
 using DSS.DictationLib;
@@ -18,13 +17,6 @@ namespace DSS.PlayerLib
 	public sealed partial class Player
 	{
 		#region 定数・状態
-
-		/// <summary>
-		/// Header fields of the dictation file that hold the index marks ("1000,2500") and the
-		/// verbal comments ("300-900,4000-4500"), in milliseconds.
-		/// </summary>
-		private const string HEADER_INDEX_MARK = "IndexMark";
-		private const string HEADER_VERBAL_COMMENT = "VerbalComment";
 
 		/// <summary>
 		/// Players that have a dictation open.
@@ -203,7 +195,10 @@ namespace DSS.PlayerLib
 			PlayerLog.Info(method, PlayerLog.Args(filePath, mode));
 			try
 			{
-				DssFile header = DssFile.Load(filePath);
+				using(DssHeaderControl header = DssHeaderControl.GetHeaderControl(filePath, false))
+				{
+					mainHistory.Load(new IndexMarkList(header.IndexMarks), new VerbalCommentList(header.VerbalComments));
+				}
 				objMainPlayControl = AudioProcWrapper.OpenControl(filePath);
 				mainFile = new PlayerFilePath();
 				mainFile.CurrentPath = filePath;
@@ -213,8 +208,6 @@ namespace DSS.PlayerLib
 				objOpenDictation = item ?? new WorkItemProperties(WorkItemKind.Dictation);
 				objOpenDictation.FolderPath = Path.GetDirectoryName(filePath);
 				objOpenDictation.FileName = Path.GetFileName(filePath);
-				mainHistory.Load(new IndexMarkList(SplitField(header, HEADER_INDEX_MARK).Select(int.Parse)),
-					new VerbalCommentList(SplitField(header, HEADER_VERBAL_COMMENT).Select(ParseVerbalComment)));
 				icHistory.Clear();
 				string commentPath = FileOperationUtilities.GetInstructionCommentFileName(filePath);
 				if(File.Exists(commentPath))
@@ -655,10 +648,11 @@ namespace DSS.PlayerLib
 		{
 			try
 			{
-				DssFile file = DssFile.Load(mainFile.CurrentPath);
-				file.Fields[HEADER_INDEX_MARK] = string.Join(",", mainHistory.IndexMark.ToArray());
-				file.Fields[HEADER_VERBAL_COMMENT] = string.Join(",", mainHistory.VerbalComment.ToList().Select(c => c.StartTime + "-" + c.EndTime));
-				file.Save(mainFile.CurrentPath);
+				using(DssHeaderControl header = DssHeaderControl.GetHeaderControl(mainFile.CurrentPath, false))
+				{
+					header.IndexMarks = mainHistory.IndexMark.ToArray();
+					header.VerbalComments = mainHistory.VerbalComment.ToList().ToArray();
+				}
 				objOpenDictation.IndexMark = new List<int>(mainHistory.IndexMark.ToArray());
 				objOpenDictation.VerbalComment = mainHistory.VerbalComment.ToList();
 				UpdateManageFile(xml =>
@@ -757,18 +751,6 @@ namespace DSS.PlayerLib
 				PlayerLog.Error(MethodInfo.GetCurrentMethod(), path, e);
 				return null;
 			}
-		}
-
-		private static IEnumerable<string> SplitField(DssFile file, string key)
-		{
-			string text;
-			return file.Fields.TryGetValue(key, out text) && text.Length > 0 ? text.Split(',') : new string[0];
-		}
-
-		private static DssVerbalComment ParseVerbalComment(string text)
-		{
-			string[] span = text.Split('-');
-			return new DssVerbalComment(int.Parse(span[0]), int.Parse(span[1]));
 		}
 
 		#endregion

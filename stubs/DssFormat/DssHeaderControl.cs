@@ -2,6 +2,7 @@
 // dictation file (DssFile layout) that the callers use.
 using System;
 using System.IO;
+using System.Linq;
 
 namespace DSS.DssFormat
 {
@@ -27,11 +28,31 @@ namespace DSS.DssFormat
         public DssAttributeFlag AttributeFlag
         {
             get { return this.GetField("AttributeFlag", DssAttributeFlag.COMPLETE); }
-            set
+            set { this.SetField("AttributeFlag", value.ToString()); }
+        }
+
+        /// <summary>Author ID; empty when the header has none.</summary>
+        public string AuthorID
+        {
+            get { return this.file.Fields.TryGetValue("AuthorID", out string text) ? text : string.Empty; }
+        }
+
+        /// <summary>Index marks (positions in milliseconds); setting them writes the file at once.</summary>
+        public int[] IndexMarks
+        {
+            get { return this.SplitField("IndexMark").Select(int.Parse).ToArray(); }
+            set { this.SetField("IndexMark", string.Join(",", value)); }
+        }
+
+        /// <summary>Verbal comments (start-end in milliseconds); setting them writes the file at once.</summary>
+        public DssVerbalComment[] VerbalComments
+        {
+            get
             {
-                this.file.Fields["AttributeFlag"] = value.ToString();
-                this.file.Save(this.path);
+                return this.SplitField("VerbalComment").Select(text => text.Split('-'))
+                    .Select(span => new DssVerbalComment(int.Parse(span[0]), int.Parse(span[1]))).ToArray();
             }
+            set { this.SetField("VerbalComment", string.Join(",", value.Select(c => c.StartTime + "-" + c.EndTime))); }
         }
 
         /// <summary>Format from the header, else from the extension.</summary>
@@ -55,6 +76,17 @@ namespace DSS.DssFormat
         /// <summary>Nothing is held open: the file is read once and written on each change.</summary>
         public void Dispose()
         {
+        }
+
+        private string[] SplitField(string key)
+        {
+            return this.file.Fields.TryGetValue(key, out string text) && text.Length > 0 ? text.Split(',') : new string[0];
+        }
+
+        private void SetField(string key, string value)
+        {
+            this.file.Fields[key] = value;
+            this.file.Save(this.path);
         }
 
         private T GetField<T>(string key, T missing) where T : struct

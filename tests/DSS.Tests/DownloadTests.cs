@@ -140,22 +140,28 @@ namespace DSS.Tests
         public void ListedItemsAreDownloadedIntoTheDictationTray()
         {
             string a = this.Recording("DSS_FLDA", "a.dss", "ALICE");
-            this.Recording("DSS_FLDA", "b.dss", "ALICE");
+            this.Recording("DSS_FLDA", "b.dss", "BOB");
+            this.Recording("DSS_FLDA", "c.dss", "CAROL");
+            DateTime recorded = new DateTime(2026, 1, 2, 3, 4, 5);
+            File.SetLastWriteTime(a, recorded);
             Device device = this.Start();
             FolderReference src = this.Source("DSS_FLDA", FolderType.FolderA);
             List<DictationReference> items;
-            FileOperationProcessor.GetDeviceFolderItemsList(src, out items, false);
+            FileOperation.Instance.GetAllDictations(src, null, out items);
+            Assert.Equal(new[] { "a.dss/ALICE", "b.dss/BOB", "c.dss/CAROL" }, items.Select(i => i.FileName + "/" + i.AuthorID));
 
-            Assert.Equal(ResultCode.SUCCESS, Download(AsyncCommand.DownloadFilesFromDevice, new List<FolderReference> { src }, new List<FolderReference> { Ref(FolderType.FolderA) }, items.Take(1).ToList()));
+            Assert.Equal(ResultCode.SUCCESS, Download(AsyncCommand.DownloadFilesFromDevice, new List<FolderReference> { src }, new List<FolderReference> { Ref(FolderType.FolderA) }, items.Where(i => i.FileName != "b.dss").ToList()));
 
-            DictationReference cached = List(FolderType.FolderA).Single();
-            Assert.Equal("a.dss", cached.FileName);
-            Assert.NotEqual(0, cached.JobNumber);
+            List<DictationReference> cached = List(FolderType.FolderA).OrderBy(i => i.FileName).ToList();
+            Assert.Equal(new[] { "a.dss/ALICE", "c.dss/CAROL" }, cached.Select(i => i.FileName + "/" + i.AuthorID));
+            Assert.All(cached, i => Assert.NotEqual(0, i.JobNumber));
             Assert.True(File.Exists(a));
             Assert.False(File.Exists(this.Pc("Folder A", "b.dss")));
             WorkItemProperties saved;
             Assert.True(new DictationXML(this.Pc("Folder A", "a.dss")).LoadFromManageFile(out saved));
-            Assert.Equal(cached.JobNumber, saved.JobNumber);
+            Assert.Equal(cached[0].JobNumber, saved.JobNumber);
+            Assert.Equal("ALICE", saved.AuthorID);
+            Assert.Equal(recorded, saved.CreatedDate);
             Assert.Contains(saved.EditHistory, h => h.Kind == EditJobHistory.JobKind.JobKind_DeviceTransfer && a.Equals(h.AdditionalValue));
             Assert.Equal(100, device.storageDev.DownloadProgress);
             Assert.Contains(File.ReadAllLines(Path.Combine(this.settingsFolder, "OperationLog.txt")), l => l.Contains("ItemDownloaded\ta.dss"));
@@ -169,7 +175,7 @@ namespace DSS.Tests
             this.Start();
             FolderReference src = this.Source("DSS_FLDA", FolderType.FolderA);
             List<DictationReference> items;
-            FileOperationProcessor.GetDeviceFolderItemsList(src, out items, false);
+            FileOperation.Instance.GetAllDictations(src, null, out items);
             Assert.Equal(ResultCode.SUCCESS, Download(AsyncCommand.DownloadFilesFromDevice, new List<FolderReference> { src }, new List<FolderReference> { Ref(FolderType.FolderA) }, items));
             File.Delete(this.Pc("Folder A", "a.dss"));
             File.Delete(this.Pc("Folder A", "a.dss.xml"));

@@ -37,10 +37,13 @@ namespace DSS.Tests
             }
         }
 
+        /// <summary>A dictation of Folder A whose header names the author HEADER.</summary>
         private string Dictation(string name)
         {
             string path = Path.Combine(this.folderA, name);
-            DssFile.Create(8000, new short[8000]).Save(path);
+            DssFile file = DssFile.Create(8000, new short[8000]);
+            file.Fields["AuthorID"] = "HEADER";
+            file.Save(path);
             return path;
         }
 
@@ -67,10 +70,13 @@ namespace DSS.Tests
             Assert.False(File.Exists(DictationXML.GetManagementFileName(comment)));
             Assert.Equal(Path.GetFileName(comment), items.Single(i => i.FileName == "a.dss").InstructionCommentName);
             Assert.Equal("KEPT", items.Single(i => i.FileName == "b.dss").AuthorID);
+            Assert.Equal("HEADER", items.Single(i => i.FileName == "a.dss").AuthorID);
 
             WorkItemProperties saved;
             Assert.True(new DictationXML(managed).LoadFromManageFile(out saved));
             Assert.Equal(items.Single(i => i.FileName == "b.dss").JobNumber, saved.JobNumber);
+            Assert.True(new DictationXML(plain).LoadFromManageFile(out saved));
+            Assert.Equal("HEADER", saved.AuthorID);
         }
 
         [Fact]
