@@ -1,3 +1,5 @@
+// Stand-in for the audio format library's converter that FileCopyAutoConvert drives: converts
+// with the stand-in codec (DssCodec) on a thread of its own.
 using System;
 using System.Collections.Generic;
 using System.IO;
