@@ -435,6 +435,21 @@ namespace DSS.PlayerLib
 		}
 
 		/// <summary>
+		/// Ends a recording without keeping its audio: the engine takes it back, and the position
+		/// returns to where it started.
+		/// </summary>
+		private ResultCode CancelRecording()
+		{
+			objCurrentPlayControl.Stop();
+			playerState = PlayerState.Stop;
+			ResultCode result = ((IRecControl)objCurrentPlayControl).Undo() >= 0 ? ResultCode.SUCCESS : ResultCode.E_FAIL;
+			Position = recordingInfo.StartPosition;
+			CallUpdateDuration(Duration);
+			CallUpdatePosition(Position);
+			return result;
+		}
+
+		/// <summary>
 		/// 早送りを開始または終了する (cue while playing, fast forward otherwise; at the end the
 		/// state before it comes back).
 		/// </summary>
@@ -643,6 +658,22 @@ namespace DSS.PlayerLib
 			return position < 0 ? ResultCode.E_NOT_FOUND : ResultCode.SUCCESS;
 		}
 
+		/// <summary>
+		/// The nearer of two points found going forward (backward) from the current position: one
+		/// ahead (behind) wins over one that wrapped around; else the nearer of the two.
+		/// </summary>
+		private int NearerPoint(int first, int second, bool forward)
+		{
+			int position = Position;
+			bool firstAhead = forward ? first > position : first < position;
+			bool secondAhead = forward ? second > position : second < position;
+			if(firstAhead != secondAhead)
+			{
+				return firstAhead ? first : second;
+			}
+			return forward ? Math.Min(first, second) : Math.Max(first, second);
+		}
+
 		#endregion
 
 		#region ファイル
@@ -682,8 +713,8 @@ namespace DSS.PlayerLib
 		}
 
 		/// <summary>
-		/// Writes the dictation's samples, and the instruction comment's when it has any, to their
-		/// files, and the recording time and comment name to the management file.
+		/// Writes the dictation's samples, and the instruction comment's when it has any (else its
+		/// file is deleted), to their files, and the recording time and comment name to the management file.
 		/// </summary>
 		private ResultCode SaveFiles()
 		{
@@ -697,6 +728,12 @@ namespace DSS.PlayerLib
 				{
 					((IRecControl)objInstructionPlayControl).Save(commentFile.CurrentPath);
 					objOpenDictation.InstructionCommentName = Path.GetFileName(commentFile.CurrentPath);
+				}
+				else if(commentFile != null)
+				{
+					// The comment was deleted (or is empty): its file and its name go.
+					DeleteFile(commentFile.CurrentPath);
+					objOpenDictation.InstructionCommentName = string.Empty;
 				}
 				UpdateManageFile(xml =>
 				{

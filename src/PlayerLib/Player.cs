@@ -395,10 +395,9 @@ namespace DSS.PlayerLib
 				Stop();
 				verbalCommentPosition = Position;
 				// When not recording, the player is stopped and a recording is started that exists
-				// only for the verbal comment. The result stays E_FAIL on this path whatever Rec
-				// does.
+				// only for the verbal comment.
 				verbalCommentOnlyRecording = true;
-				Rec();
+				result = Rec();
 			}
 			PlayerLog.FailedError(result, MethodInfo.GetCurrentMethod(), result.ToString());
 			return result;
@@ -430,12 +429,11 @@ namespace DSS.PlayerLib
 			{
 				if(!cancel)
 				{
-					// A recording made only for the comment is just stopped here. No
-					// DssVerbalComment range is added on this path, and the result stays E_FAIL.
+					// A recording made only for the comment is stopped here; stopping adds the comment.
 					if(verbalCommentOnlyRecording)
 					{
 						verbalCommentOnlyRecording = false;
-						Stop();
+						result = Stop();
 					}
 					else
 					{
@@ -459,6 +457,10 @@ namespace DSS.PlayerLib
 							result = ResultCode.SUCCESS;
 						}
 					}
+				}
+				else
+				{
+					result = verbalCommentOnlyRecording ? CancelRecording() : ResultCode.SUCCESS;
 				}
 				// The pending state is cleared whether or not the comment was added, and also on
 				// cancel.
@@ -687,7 +689,7 @@ namespace DSS.PlayerLib
 			{
 				// The nearer of the two candidates ahead wins. For example, a next index mark at
 				// 5000 and a next comment at 3000 move to 3000.
-				nextPoint = Math.Min(nextIndexMark, nextVerbalComment);
+				nextPoint = NearerPoint(nextIndexMark, nextVerbalComment, true);
 			}
 			else if(indexMark)
 			{
@@ -769,7 +771,7 @@ namespace DSS.PlayerLib
 			{
 				// Going backwards, the larger value is the nearer one. For example, 1200 and 800
 				// give 1200.
-				previousPoint = Math.Max(previousIndexMark, previousVerbalComment);
+				previousPoint = NearerPoint(previousIndexMark, previousVerbalComment, false);
 			}
 			else if(indexMark)
 			{
@@ -912,9 +914,7 @@ namespace DSS.PlayerLib
 				// The player is stopped before the active control is swapped, so the old control
 				// is not left playing.
 				Stop();
-				// The method flips between main and instruction playback based on the current
-				// state; the commentPlay argument itself is not read.
-				if(!IsInstructionCommentPlay())
+				if(commentPlay)
 				{
 					// オープン直後のIC初回再生時
 					if(objInstructionPlayControl == null)
@@ -1065,12 +1065,12 @@ namespace DSS.PlayerLib
 				{
 					// The COM object is released explicitly so the underlying engine lets go of
 					// the comment recording now rather than at finalisation.
-					Marshal.ReleaseComObject(objInstructionPlayControl);
+					if(Marshal.IsComObject(objInstructionPlayControl)) Marshal.ReleaseComObject(objInstructionPlayControl);
 					objInstructionPlayControl = null;
 				}
 				icHistory.Clear();
 				// The file on disk and its association with the dictation are removed only in
-				// EditDirect mode; in other modes only the in-memory state is cleared.
+				// EditDirect mode; in Edit mode they go when the dictation is saved.
 				if(openMode == OpenMode.EditDirect)
 				{
 					if(commentFile.CurrentPath != null)
@@ -1078,6 +1078,8 @@ namespace DSS.PlayerLib
 						DeleteFile(commentFile.CurrentPath);
 					}
 					commentFile = null;
+					// The name goes from the management file also when the library is not started.
+					UpdateManageFile(xml => xml.InstructionCommentName = objOpenDictation.InstructionCommentName = string.Empty);
 					if(FileOperation.Instance != null)
 					{
 						FileOperation.Instance.RemoveAssociateInstructionComment(objOpenDictation);
@@ -1087,7 +1089,7 @@ namespace DSS.PlayerLib
 				{
 					// ChangeInstructionCommentPlay is called here while main is current, so the
 					// main control gets its settings again and the UI is refreshed.
-					result = ChangeInstructionCommentPlay(commentPlay);
+					result = ChangeInstructionCommentPlay(false);
 				}
 				else
 				{
@@ -1160,7 +1162,7 @@ namespace DSS.PlayerLib
 					// The cached count is the total number of devices found, not the number that
 					// matched the filter, and it is updated only when enumeration succeeds.
 					speakerDeviceCount = count;
-					Marshal.ReleaseComObject(objEnumSpearker);
+					if(Marshal.IsComObject(objEnumSpearker)) Marshal.ReleaseComObject(objEnumSpearker);
 				}
 				else
 				{

@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using DSS.DictationLib;
+using DSS.DictationXMLLib;
 using DSS.DssFormat;
 using DSS.FileOperationLib;
 using DSS.PlayerLib;
@@ -121,6 +123,29 @@ namespace DSS.Tests
         }
 
         [Fact]
+        public void Job16_VerbalCommentStartedWhileStopped()
+        {
+            string path = MakeDictation();
+            using (Player player = Open(path, OpenMode.EditDirect))
+            {
+                player.Position = 2000;
+                Assert.Equal(ResultCode.SUCCESS, player.StartVerbalComment());
+                Thread.Sleep(300);
+                Assert.Equal(ResultCode.SUCCESS, player.EndVerbalComment());
+                Assert.Equal(2000, Assert.Single(player.VerbalComments).StartTime);
+                int duration = player.Duration;
+                // A cancelled one ends its recording and keeps no audio.
+                player.StartVerbalComment();
+                Thread.Sleep(200);
+                Assert.Equal(ResultCode.SUCCESS, player.EndVerbalComment(true));
+                player.Stop();
+                Assert.Equal(duration, player.Duration);
+                Assert.Equal(duration, DssFile.Load(path).DurationMs);
+                Assert.Single(player.VerbalComments);
+            }
+        }
+
+        [Fact]
         public void Job17_IndexMarksAndMoves()
         {
             using (Player player = Open(MakeDictation(), OpenMode.Edit))
@@ -148,6 +173,31 @@ namespace DSS.Tests
         }
 
         [Fact]
+        public void Job17_PointAheadOrBehindWinsOverAWrappedOne()
+        {
+            using (Player player = Open(MakeDictation(), OpenMode.Edit))
+            {
+                player.Position = 3000;
+                player.StartVerbalComment();
+                Thread.Sleep(50);
+                player.EndVerbalComment();
+                player.AddIndexMark(2000);
+                player.AddIndexMark(8000);
+                player.LoopMovePosition = true;
+                player.Position = 6000;
+                Assert.Equal(ResultCode.SUCCESS, player.MoveNextPoint(true, true));
+                Assert.Equal(8000, player.Position);
+                player.Position = 2500;
+                Assert.Equal(ResultCode.SUCCESS, player.MovePreviousPoint(true, true));
+                Assert.Equal(2000, player.Position);
+                // Neither kind has one ahead: both wrap, and the nearer from the top is taken.
+                player.Position = 9000;
+                player.MoveNextPoint(true, true);
+                Assert.Equal(2000, player.Position);
+            }
+        }
+
+        [Fact]
         public void Job18_InstructionComment()
         {
             string path = MakeDictation();
@@ -170,6 +220,48 @@ namespace DSS.Tests
             {
                 Assert.True(player.HasInstructionComment());
                 Assert.Equal(ResultCode.ILLEGAL_CALL, player.DeleteInstructionComment());
+            }
+        }
+
+        [Fact]
+        public void Job18_DeleteInstructionCommentInBothEditModes()
+        {
+            foreach (OpenMode mode in new[] { OpenMode.EditDirect, OpenMode.Edit })
+            {
+                string path = MakeDictation();
+                string comment = FileOperationUtilities.GetInstructionCommentFileName(path);
+                DssFile.Create(8000, new short[8000]).Save(comment);
+                new DictationXML(path, WorkItemKind.Dictation).SaveAll(new WorkItemProperties(WorkItemKind.Dictation)
+                    { FolderPath = Path.GetDirectoryName(path), FileName = Path.GetFileName(path), InstructionCommentName = Path.GetFileName(comment) });
+                using (Player player = Open(path, mode))
+                {
+                    Assert.Equal(ResultCode.SUCCESS, player.DeleteInstructionComment());
+                    Assert.False(player.HasInstructionComment());
+                }
+                WorkItemProperties item;
+                Assert.True(new DictationXML(path).LoadFromManageFile(out item));
+                Assert.True(string.IsNullOrEmpty(item.InstructionCommentName));
+                Assert.False(File.Exists(comment));
+            }
+        }
+
+        [Fact]
+        public void Job18_ChooseTheSideAndDeleteTheCommentWhileItPlays()
+        {
+            string path = MakeDictation();
+            DssFile.Create(8000, new short[8000]).Save(FileOperationUtilities.GetInstructionCommentFileName(path));
+            using (Player player = Open(path, OpenMode.EditDirect))
+            {
+                Assert.Equal(ResultCode.SUCCESS, player.ChangeInstructionCommentPlay(false));
+                Assert.False(player.IsInstructionCommentPlay());
+                player.ChangeInstructionCommentPlay(true);
+                player.Play();
+                Assert.Equal(ResultCode.SUCCESS, player.DeleteInstructionComment());
+                Assert.False(player.IsInstructionCommentPlay());
+                Assert.Equal(10000, player.Duration);
+                player.Play();
+                Thread.Sleep(100);
+                Assert.True(player.Position > 0);
             }
         }
 
