@@ -1078,8 +1078,6 @@ namespace DSS.PlayerLib
 						DeleteFile(commentFile.CurrentPath);
 					}
 					commentFile = null;
-					// The name goes from the management file also when the library is not started.
-					UpdateManageFile(xml => xml.InstructionCommentName = objOpenDictation.InstructionCommentName = string.Empty);
 					if(FileOperation.Instance != null)
 					{
 						FileOperation.Instance.RemoveAssociateInstructionComment(objOpenDictation);

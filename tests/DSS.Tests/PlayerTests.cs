@@ -7,6 +7,7 @@ using DSS.DictationXMLLib;
 using DSS.DssFormat;
 using DSS.FileOperationLib;
 using DSS.PlayerLib;
+using OptionManagement;
 using Xunit;
 using ResultCode = DSS.PlayerLib.ResultCode;
 
@@ -226,22 +227,31 @@ namespace DSS.Tests
         [Fact]
         public void Job18_DeleteInstructionCommentInBothEditModes()
         {
-            foreach (OpenMode mode in new[] { OpenMode.EditDirect, OpenMode.Edit })
+            // In EditDirect the started library forgets the comment, as in the program.
+            FileOperation.Start(new OptionManager(Path.Combine(Path.GetTempPath(), "player_" + Guid.NewGuid().ToString("N"))), ModuleType.TranscriptionModule);
+            try
             {
-                string path = MakeDictation();
-                string comment = FileOperationUtilities.GetInstructionCommentFileName(path);
-                DssFile.Create(8000, new short[8000]).Save(comment);
-                new DictationXML(path, WorkItemKind.Dictation).SaveAll(new WorkItemProperties(WorkItemKind.Dictation)
-                    { FolderPath = Path.GetDirectoryName(path), FileName = Path.GetFileName(path), InstructionCommentName = Path.GetFileName(comment) });
-                using (Player player = Open(path, mode))
+                foreach (OpenMode mode in new[] { OpenMode.EditDirect, OpenMode.Edit })
                 {
-                    Assert.Equal(ResultCode.SUCCESS, player.DeleteInstructionComment());
-                    Assert.False(player.HasInstructionComment());
+                    string path = MakeDictation();
+                    string comment = FileOperationUtilities.GetInstructionCommentFileName(path);
+                    DssFile.Create(8000, new short[8000]).Save(comment);
+                    new DictationXML(path, WorkItemKind.Dictation).SaveAll(new WorkItemProperties(WorkItemKind.Dictation)
+                        { FolderPath = Path.GetDirectoryName(path), FileName = Path.GetFileName(path), InstructionCommentName = Path.GetFileName(comment) });
+                    using (Player player = Open(path, mode))
+                    {
+                        Assert.Equal(ResultCode.SUCCESS, player.DeleteInstructionComment());
+                        Assert.False(player.HasInstructionComment());
+                    }
+                    WorkItemProperties item;
+                    Assert.True(new DictationXML(path).LoadFromManageFile(out item));
+                    Assert.True(string.IsNullOrEmpty(item.InstructionCommentName));
+                    Assert.False(File.Exists(comment));
                 }
-                WorkItemProperties item;
-                Assert.True(new DictationXML(path).LoadFromManageFile(out item));
-                Assert.True(string.IsNullOrEmpty(item.InstructionCommentName));
-                Assert.False(File.Exists(comment));
+            }
+            finally
+            {
+                FileOperation.Instance.Terminate();
             }
         }
 
