@@ -216,7 +216,7 @@ namespace DSS.Tests
         public void EncryptItemsThenDecryptItemsOfAFolder()
         {
             DssFile.Create(8000, this.samples).Save(Path.Combine(this.Dir("Folder A"), "d1.dss"));
-            DssFile.Create(8000, new short[800]).Save(Path.Combine(this.Dir("Folder A"), "d2.dss"));
+            DssFile.Create(8000, new short[800]).Save(Path.Combine(this.Dir("Folder A"), "d2.ds2"));
             this.Start();
             FolderReference folderA = Ref(FolderType.FolderA);
             CommandSpecification spec;
@@ -224,13 +224,14 @@ namespace DSS.Tests
             Assert.Equal(ResultCode.SUCCESS, RunCommand(() => FileOperation.Instance.Processor.EncryptItems(
                 AsyncCommand.DoEncryptDictationFile, folderA, List(FolderType.FolderA), null, DateTime.Now, out spec)));
             List<DictationReference> list = List(FolderType.FolderA);
-            Assert.Equal(new[] { "d1.$dss", "d2.$dss" }, list.Select(d => d.FileName).OrderBy(n => n));
+            // A DS2 file is encrypted and decrypted under its own name.
+            Assert.Equal(new[] { "d1.$dss", "d2.ds2" }, list.Select(d => d.FileName).OrderBy(n => n));
             Assert.True(list.All(d => d.IsEncrypted && DssCryptMulti.IsEncrypted(d.FilePath, false)));
 
             Assert.Equal(ResultCode.SUCCESS, RunCommand(() => FileOperation.Instance.DecryptItems(
                 AsyncCommand.Unknown, folderA, list, null, DateTime.Now, out spec)));
             list = List(FolderType.FolderA);
-            Assert.Equal(new[] { "d1.dss", "d2.dss" }, list.Select(d => d.FileName).OrderBy(n => n));
+            Assert.Equal(new[] { "d1.dss", "d2.ds2" }, list.Select(d => d.FileName).OrderBy(n => n));
             Assert.Equal(this.samples, DssFile.Load(Path.Combine(this.Dir("Folder A"), "d1.dss")).Samples);
             WorkItemProperties read;
             Assert.True(new DictationXML(list[0].FilePath, WorkItemKind.Dictation).LoadFromManageFile(out read));

@@ -171,8 +171,9 @@ namespace DSS.FileOperationLib.CommandProc
             autoCopy.ConvertFormat = OptionManagement.AudioFormat.None;
             autoCopy.DecryptPassword = this.IsEncrypt ? null : password;
             autoCopy.EncryptPassword = this.IsEncrypt ? password : null;
-            // A file already holding the new name is never replaced.
-            autoCopy.AutoRename = true;
+            // A file already holding the new name is never replaced; an item whose new name is its
+            // own (a DS2 file keeps its extension) is replaced in its place under its name.
+            autoCopy.AutoRename = !string.Equals(autoCopy.OutputPath, item.FilePath, StringComparison.OrdinalIgnoreCase);
             autoCopy.UpdateProgress = new FileCopyAutoConvert.ProgressCallback(this.FileCopyProgress);
 
             WorkItemProperties newItem;
