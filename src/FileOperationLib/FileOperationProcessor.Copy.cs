@@ -31,11 +31,8 @@ namespace DSS.FileOperationLib
                 Logging.Error(CLASSNAME, "EncryptItems", "Invalid folder to encrypt.");
                 return result;
             }
-            if (this.IsWorking(command))
-            {
-                Logging.Warn(CLASSNAME, "EncryptItems", msgWorking);
-                return ResultCode.ProcServiceBusy;
-            }
+            // While a command of the same kind runs (an earlier folder of a tree) this one is
+            // started too: it waits for its turn (DecryptFileCommand).
             Logging.Info(CLASSNAME, "EncryptItems", Logging.Args(command, Logging.Str(targetFolder.TargetPath), dictationList, documentList, started));
 
             commandSpec = new CommandSpecification(false, command);

@@ -123,19 +123,20 @@ namespace DSS.Tests
             int asked = 0;
             int completed = 0;
             FileOperation.Instance.AsyncCommandCompleted += (c, r, e) => Interlocked.Increment(ref completed);
+            // Another program holds the management file of Folder A's encrypted item, so the first
+            // folder's command still runs when the person answers the subfolder's confirmation.
+            DictationXML held = new DictationXML(Path.Combine(folderA, "a.$dss"), WorkItemKind.Dictation);
+            held.Lock();
 
-            // The person answers each confirmation once the folder before it is done (or after 10 s).
-            DateTime waiting = DateTime.MaxValue;
+            // The person answers each confirmation at once.
             Form answered = null;
             using (new System.Threading.Timer(_ =>
             {
                 Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Text == "Encrypt Folder" && f != answered);
-                waiting = box == null ? DateTime.MaxValue : waiting == DateTime.MaxValue ? DateTime.Now : waiting;
-                if (box != null && (Volatile.Read(ref completed) == asked || DateTime.Now - waiting > TimeSpan.FromSeconds(10)))
+                if (box != null)
                 {
                     asked++;
                     answered = box;
-                    waiting = DateTime.MaxValue;
                     box.BeginInvoke(new Action(() => box.Controls.OfType<Button>().First(b => b.Text.Replace("&", string.Empty) == "Yes").PerformClick()));
                 }
             }, null, 200, 200))
@@ -146,8 +147,10 @@ namespace DSS.Tests
                     a.uiEncryption = 1;
                     a.strPassword = "pw";
                 });
-                SpinWait.SpinUntil(() => Volatile.Read(ref completed) == 2, TimeSpan.FromSeconds(20));
             }
+            Assert.Equal(0, Volatile.Read(ref completed));
+            held.Unlock();
+            SpinWait.SpinUntil(() => Volatile.Read(ref completed) == 2, TimeSpan.FromSeconds(20));
 
             Assert.Equal(2, asked);
             foreach (string folder in new[] { folderA, Path.Combine(folderA, "Sub") })

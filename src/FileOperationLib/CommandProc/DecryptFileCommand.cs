@@ -17,6 +17,9 @@ namespace DSS.FileOperationLib.CommandProc
     {
         private const string className = "DecryptFileCommand";
 
+        /// <summary>Held while a command of this class works on its items: the commands work one after another.</summary>
+        private static readonly object workSync = new object();
+
         private readonly List<ERROR_WORKITEM> errorItems = new List<ERROR_WORKITEM>();
         private string fileName = string.Empty;
         private string folderName = string.Empty;
@@ -84,6 +87,7 @@ namespace DSS.FileOperationLib.CommandProc
             {
                 folder.SuspendWatch();
             }
+            Monitor.Enter(workSync);
             try
             {
                 foreach (WorkItemProperties listed in items)
@@ -126,6 +130,7 @@ namespace DSS.FileOperationLib.CommandProc
             }
             finally
             {
+                Monitor.Exit(workSync);
                 if (folder != null)
                 {
                     folder.ResumeWatch();
