@@ -753,17 +753,17 @@ namespace DSS.FileOperationLib
 
                     // 復元できたら、復元元の情報を削除
                     // 予約つきファイルの場合は、ごみ箱から削除
-                    if (FolderType.RecycleBox == folder.MyFolderType)
+                    if (!sendToTop)
                     {
                         lock (folder.workItemSync)
                         {
-                            // Only recycle-bin restores remove the source entry; backup, e-mail
-                            // and FTP copies stay where they are.
+                            // Every moved item (recycle box, e-mail, FTP) leaves the source list;
+                            // backup copies stay where they are.
                             folder.DeleteItem(srcWIP, Folder.EventType.Innner);
 
                             // リンクアイテムの元データパス情報を書き換える
                             bool changedItem;
-                            // Links that pointed at the recycle-bin copy are repointed to the
+                            // Links that pointed at the moved copy are repointed to the
                             // restored path.
                             UpdateLinkedItemTargetFile(srcWIP, dstWip.FilePath, out changedItem);
                         }

@@ -16,14 +16,14 @@ using static DSS.Tests.Library;
 
 namespace DSS.Tests
 {
-    /// <summary>Restore from the recycle box and the backup folder (job 7).</summary>
+    /// <summary>Restore from the recycle box, the backup and the e-mail folder (job 7).</summary>
     public class RestoreTests : IDisposable
     {
         private readonly string settingsFolder = Path.Combine(Path.GetTempPath(), "rst_" + Guid.NewGuid().ToString("N"));
 
         public RestoreTests()
         {
-            foreach (string name in new[] { "Folder A", "Folder B", "Recycle Box", "Backup" })
+            foreach (string name in new[] { "Folder A", "Folder B", "Recycle Box", "Backup", "E-mail" })
             {
                 Directory.CreateDirectory(this.Dir(name));
             }
@@ -108,6 +108,19 @@ namespace DSS.Tests
             Assert.Equal(2, List(FolderType.FolderA).Count);
             Assert.Equal(2, Directory.GetFiles(this.Dir("Folder A"), "*.dss").Length);
             Assert.Single(List(FolderType.Backup));
+        }
+
+        [Fact]
+        public void EMailItemMovesBackAndLeavesTheEMailList()
+        {
+            string a = Path.Combine(this.Dir("Folder A"), "a.dss");
+            this.Dictation("E-mail", "a.dss", a);
+            FileOperation.Start(new OptionManager(this.settingsFolder), ModuleType.TranscriptionModule);
+
+            Assert.Equal(ResultCode.ProcSuccess, Restore(FolderType.DictationEmail));
+
+            Assert.True(File.Exists(a));
+            Assert.Empty(List(FolderType.DictationEmail));
         }
 
         [Fact]
