@@ -221,18 +221,24 @@ namespace DSS.FileOperationLib
 
         /// <summary>
         /// The folders the library accesses follow the changed design: tree folders that are gone
-        /// or disabled are dropped, enabled folders missing from the tree are built with their
-        /// items, and what was found writable is checked again.
+        /// or disabled are dropped (and told of, as removed folders are), enabled folders missing
+        /// from the tree are built with their items, and what was found writable is checked again.
         /// </summary>
         private void UpdateAccessCheckFolder()
         {
+            List<FolderReference> dropped = new List<FolderReference>();
             foreach (Folder folder in this.TreeFolders())
             {
                 FolderManageInfo info = this.folderDesignFacade.GetFolder(folder.TargetPath);
                 if (info == null || (info.Option != null && info.Option.uiEnabled == 0))
                 {
                     this.RemoveTreeFolder(folder);
+                    dropped.Add(new FolderReference(folder.TargetPath, folder.MyFolderType));
                 }
+            }
+            if (dropped.Count > 0)
+            {
+                new SyncNotify().DeleteFolderNotice(dropped);
             }
             // Parents come first, so a folder built here brings the folders below it along.
             foreach (FolderManageInfo info in this.folderDesignFacade.Folders.Where(f => this.GetFolder(f.FolderPath) == null))

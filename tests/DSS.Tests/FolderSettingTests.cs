@@ -101,16 +101,19 @@ namespace DSS.Tests
         }
 
         [Fact]
-        public void DisabledFolderLeavesTheTreeAndComesBackEnabled()
+        public void DisabledEmptyFolderLeavesTheTreeWithANoticeAndComesBackEnabled()
         {
-            Dictation(this.Data(Path.Combine("Dictation", "Folder B")), "b.dss");
+            string folderB = this.Data(Path.Combine("Dictation", "Folder B"));
+            Directory.CreateDirectory(folderB);
             this.Start(ModuleType.TranscriptionModule);
 
             this.ChangeFolders(l => l.Single(f => f.uiType == (uint)FolderType.FolderB).uiEnabled = 0);
-            Assert.Null(TreeFolder(this.Data(Path.Combine("Dictation", "Folder B"))));
+            Assert.Null(TreeFolder(folderB));
+            Assert.Equal(folderB, this.notices.Single(n => n.Notice == SyncNotify.NoticeKind.DeleteFolder).Folders.Single().IDString);
 
+            Dictation(folderB, "b.dss");
             this.ChangeFolders(l => l.Single(f => f.uiType == (uint)FolderType.FolderB).uiEnabled = 1);
-            Assert.Single(TreeFolder(this.Data(Path.Combine("Dictation", "Folder B"))).WorkItems);
+            Assert.Single(TreeFolder(folderB).WorkItems);
         }
 
         [Fact]
