@@ -17,6 +17,9 @@ namespace DSS.FileOperationLib.CommandProc
     {
         private const string className = "DecryptFileCommand";
 
+        /// <summary>Held while a command of this class works on its items: the commands work one after another.</summary>
+        private static readonly object workSync = new object();
+
         private readonly List<ERROR_WORKITEM> errorItems = new List<ERROR_WORKITEM>();
         private string fileName = string.Empty;
         private string folderName = string.Empty;
@@ -84,6 +87,7 @@ namespace DSS.FileOperationLib.CommandProc
             {
                 folder.SuspendWatch();
             }
+            Monitor.Enter(workSync);
             try
             {
                 foreach (WorkItemProperties listed in items)
@@ -126,6 +130,7 @@ namespace DSS.FileOperationLib.CommandProc
             }
             finally
             {
+                Monitor.Exit(workSync);
                 if (folder != null)
                 {
                     folder.ResumeWatch();
@@ -171,8 +176,9 @@ namespace DSS.FileOperationLib.CommandProc
             autoCopy.ConvertFormat = OptionManagement.AudioFormat.None;
             autoCopy.DecryptPassword = this.IsEncrypt ? null : password;
             autoCopy.EncryptPassword = this.IsEncrypt ? password : null;
-            // A file already holding the new name is never replaced.
-            autoCopy.AutoRename = true;
+            // A file already holding the new name is never replaced; an item whose new name is its
+            // own (a DS2 file keeps its extension) is replaced in its place under its name.
+            autoCopy.AutoRename = !string.Equals(autoCopy.OutputPath, item.FilePath, StringComparison.OrdinalIgnoreCase);
             autoCopy.UpdateProgress = new FileCopyAutoConvert.ProgressCallback(this.FileCopyProgress);
 
             WorkItemProperties newItem;
