@@ -647,7 +647,9 @@ namespace DSS.FileOperationLib.CommandProc {
                 {
                     //名前が重なる場合はここに進む。
                     PromptFileRenameOverwite dialog = new PromptFileRenameOverwite(Path.GetFileName(destPath));
+                    this.EndProgress();
                     ProgressWindow.ShowForm(dialog);
+                    this.RestartProgress();
                     if (dialog.SelectedAction == PromptFileRenameOverwite.SelectAction.RENAME)
                     {
                         autoCopy.AutoRename = true;

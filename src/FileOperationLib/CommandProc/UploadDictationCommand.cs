@@ -132,7 +132,9 @@ namespace DSS.FileOperationLib.CommandProc
                 {
                     using (PromptFileRenameOverwite dialog = new PromptFileRenameOverwite(item.FileName))
                     {
+                        this.EndProgress();
                         ProgressWindow.ShowForm(dialog);
+                        this.RestartProgress();
                         if (dialog.SelectedAction == PromptFileRenameOverwite.SelectAction.RENAME)
                         {
                             rename = true;
