@@ -113,6 +113,7 @@ namespace DSS.DictationXMLLib
             // ReleaseMutex throws if the calling thread does not own the mutex. mutexObject is
             // also null unless Lock ran first on this instance.
             mutexObject.ReleaseMutex();
+            mutexObject.Close();
             mutexObject = null;
         }
 

@@ -754,8 +754,14 @@ namespace DSS.FileOperationLib
 
                         DictationXML dstXml = new DictationXML(newWorkItem.FilePath, newWorkItem.ObjectKind);
                         dstXml.Lock();
-                        dstXml.SaveAll(newWorkItem);
-                        dstXml.Unlock();
+                        try
+                        {
+                            dstXml.SaveAll(newWorkItem);
+                        }
+                        finally
+                        {
+                            dstXml.Unlock();
+                        }
                     }
                 }
                 // Runs for every success, even when newWorkItem is null.
@@ -907,8 +913,14 @@ namespace DSS.FileOperationLib
                 // データ情報を新たに保存
                 DictationXML xml = new DictationXML(newWorkItem.FilePath, newWorkItem.ObjectKind);
                 xml.Lock();
-                xml.SaveAll(newWorkItem);
-                xml.Unlock();
+                try
+                {
+                    xml.SaveAll(newWorkItem);
+                }
+                finally
+                {
+                    xml.Unlock();
+                }
             }
             else                        //ドキュメント管理でない
             {
@@ -1318,22 +1330,29 @@ namespace DSS.FileOperationLib
 
                         DictationXML dstXml = new DictationXML(destPath, newWorkItem.ObjectKind);
                         dstXml.Lock();
-                        // Both branches save the same way. SaveAll writes whether or not the
-                        // management file already exists.
-                        if (File.Exists(destManageFile))
+                        try
                         {
-                            dstXml.SaveAll(newWorkItem);
+                            // Both branches save the same way. SaveAll writes whether or not the
+                            // management file already exists.
+                            if (File.Exists(destManageFile))
+                            {
+                                dstXml.SaveAll(newWorkItem);
+                            }
+                            else
+                            {
+                                dstXml.SaveAll(newWorkItem);
+                            }
                         }
-                        else
+                        finally
                         {
-                            dstXml.SaveAll(newWorkItem);
+                            dstXml.Unlock();
                         }
-                        dstXml.Unlock();
                     }
                 }
                 catch (Exception ex)
                 {
                     Logging.Error(className, "CopyWithProcessHelper", "to management folder", ex);
+                    rtn = RESULT_ERROR;
                 }
                 finally
                 {
@@ -1377,14 +1396,21 @@ namespace DSS.FileOperationLib
                         {
                             DictationXML dstXml = new DictationXML(destPath, newWorkItem.ObjectKind);
                             dstXml.Lock();
-                            dstXml.SaveAll(newWorkItem);
-                            dstXml.Unlock();
+                            try
+                            {
+                                dstXml.SaveAll(newWorkItem);
+                            }
+                            finally
+                            {
+                                dstXml.Unlock();
+                            }
                         }
                     }
                 }
                 catch (Exception ex)
                 {
                     Logging.Error(className, "CopyWithProcessHelper", "to unmanaged folder", ex);
+                    rtn = RESULT_ERROR;
                 }
             }
             return rtn;
@@ -1509,9 +1535,10 @@ namespace DSS.FileOperationLib
                 int progInt = 0;
 
                 rtn = converter.Start(false);
-                // Polling loop. It ends only on Complete or Interruption, so Stop after a cancel
-                // has to lead to Interruption, and that turns into RESULT_ERROR.
-                while (true)
+                // Polling loop. It is not entered when the converter fails to start; otherwise it
+                // ends only on Complete or Interruption, so Stop after a cancel has to lead to
+                // Interruption, and that turns into RESULT_ERROR.
+                while (rtn == ResultCode.NORMAL)
                 {
                     converter.GetStatus(out status);
                     if (status == ConverterStatus.Interruption)

@@ -574,15 +574,21 @@ namespace DSS.FileOperationLib
                     // as it is at that moment.
                     DSS.DictationXMLLib.DictationXML dictationXmlFile = new DictationXMLLib.DictationXML(workItem.FilePath);
                     dictationXmlFile.Lock();
-                    if (dictationXmlFile.LoadFromManageFile() == true)
+                    try
                     {
-                        dictationXmlFile.IsEncrypted = workItem.IsEncrypted;
-                        dictationXmlFile.InstructionCommentName = workItem.InstructionCommentName;
-                        dictationXmlFile.IsLocked = workItem.IsLocked;
-                        dictationXmlFile.ValidateDictationXML("CheckManageFileDiff");
-                        dictationXmlFile.Save(workItem);
+                        if (dictationXmlFile.LoadFromManageFile() == true)
+                        {
+                            dictationXmlFile.IsEncrypted = workItem.IsEncrypted;
+                            dictationXmlFile.InstructionCommentName = workItem.InstructionCommentName;
+                            dictationXmlFile.IsLocked = workItem.IsLocked;
+                            dictationXmlFile.ValidateDictationXML("CheckManageFileDiff");
+                            dictationXmlFile.Save(workItem);
+                        }
                     }
-                    dictationXmlFile.Unlock();
+                    finally
+                    {
+                        dictationXmlFile.Unlock();
+                    }
                 }
             }
             catch (Exception ex)

@@ -326,12 +326,8 @@ namespace DSS.FileOperationLib {
         private void FolderUpdateNotifyTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e) {
 			// タイマーイベントは別スレッドから起動される。
 			// 別スレッドからonelment等を叩くと例外を起こすので、メインスレッド上から起動する
-
-			// メインスレッド起動方法がこれでいいかどうか・・
-			Control owner = new Control();
-			owner.CreateControl();
-			owner.Invoke(new EventHandler(FolderUpdateNotify), new object[] { new EventArgs() });
-			owner.Dispose();
+			// (the context of the thread that made the processor)
+			mainThreadContext.Send(state => FolderUpdateNotify(this, new EventArgs()), null);
 		}
 
 		/// <summary>
@@ -481,9 +477,10 @@ namespace DSS.FileOperationLib {
 				}
 				if (subFolderRequest != null) {
 					List<string> removeFolders = subFolderRequest.RemoveFolders;
-					// Sorting puts a parent path before its children; a path that is not a known
-					// folder is deleted directly as a directory.
+					// Sorting in reverse puts children before their parent, so a parent that is
+					// not a known folder is empty when it is deleted directly as a directory.
 					removeFolders.Sort();
+					removeFolders.Reverse();
 					foreach (string s in removeFolders) {
 						try {
 							if (CreateFolderReference(out fromFolder, s) == ResultCode.SUCCESS) {

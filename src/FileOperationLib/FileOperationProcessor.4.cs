@@ -72,6 +72,8 @@ namespace DSS.FileOperationLib
         private readonly EmailFtpLogger logEmailFTP = new EmailFtpLogger();
         private IOptionManager myOptionmanager;
         private System.Timers.Timer folderUpdateNotifyTimer;
+        /// <summary>Context of the thread that made the processor (the main thread), where the folder update timer notifies; without one, the timer's thread</summary>
+        private readonly SynchronizationContext mainThreadContext = SynchronizationContext.Current ?? new SynchronizationContext();
         private List<UPDATEFOLDER> folderUpdateList = new List<UPDATEFOLDER>();
         private bool isR4Compatible;
         internal SubFolderCommandRequest subFolderRequest;

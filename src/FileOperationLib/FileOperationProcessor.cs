@@ -346,7 +346,10 @@ namespace DSS.FileOperationLib
                     else if (2 == optionDownload.uiAdvancedDownloadValue)
                     {
                         // 著者IDによる振り分けの登録値を取得
-                        param.RuleList = optionRouting.cntRule;
+                        if (optionRouting != null)
+                        {
+                            param.RuleList = optionRouting.cntRule;
+                        }
                         logStr += "\tDownlaod先 : AuthorIDによる振り分け\r\n";
                     }
                 }
@@ -721,22 +724,27 @@ namespace DSS.FileOperationLib
                         // ManageFile‐＞WIP変更
                         DictationXMLLib.DictationXML dictationXml = new DictationXMLLib.DictationXML(testPath, dstWip.ObjectKind);
                         // The manage file stays locked from load through save; Unlock runs even
-                        // when loading fails, though an exception in between would leave it
-                        // locked.
+                        // when loading fails or throws.
                         dictationXml.Lock();
-                        if (dictationXml.LoadFromManageFile())
+                        try
                         {
-                            dictationXml.DictationProcess = dstWip.DictationProcess;
-                            dictationXml.DictationStatus = dstWip.DictationStatus;
-                            dictationXml.EditHistory = dstWip.EditHistory;
+                            if (dictationXml.LoadFromManageFile())
+                            {
+                                dictationXml.DictationProcess = dstWip.DictationProcess;
+                                dictationXml.DictationStatus = dstWip.DictationStatus;
+                                dictationXml.EditHistory = dstWip.EditHistory;
 
-                            dictationXml.ValidateDictationXML("RestoreItems");
-                            dictationXml.Save(dstWip);
+                                dictationXml.ValidateDictationXML("RestoreItems");
+                                dictationXml.Save(dstWip);
 
-                            // VoiceFolderItemを更新する(削除された後に復活させているので、再度追加)
-                            SetVoiceFolderItem(dstWip);
+                                // VoiceFolderItemを更新する(削除された後に復活させているので、再度追加)
+                                SetVoiceFolderItem(dstWip);
+                            }
                         }
-                        dictationXml.Unlock();
+                        finally
+                        {
+                            dictationXml.Unlock();
+                        }
                     }
 
                     //ロジカルツリーを更新する

@@ -935,7 +935,7 @@ namespace DSS.PlayerLib
 						}
 						else
 						{
-							result = ResultCode.E_EDIT_UNDOREDO;
+							result = ResultCode.E_FAIL;
 							// The exception jumps to the catch block with the result already set,
 							// so that code is kept rather than overwritten.
 							throw new Exception();
@@ -1164,7 +1164,7 @@ namespace DSS.PlayerLib
 				}
 				else
 				{
-					result = ResultCode.E_EDIT_UNDOREDO;
+					result = ResultCode.E_FAIL;
 				}
 			}
 			catch(Exception e)

@@ -240,6 +240,39 @@ namespace DSS.Tests
         }
 
         [Fact]
+        public void SourceFoldersBeyondTheDestinationsAreLeftOut()
+        {
+            this.Recording("DSS_FLDA", "a.dss", "ALICE");
+            this.Recording("DSS_FLDB", "b.dss", "BOB");
+            this.Start();
+            List<FolderReference> src = new List<FolderReference> { this.Source("DSS_FLDA", FolderType.FolderA), this.Source("DSS_FLDB", FolderType.FolderB) };
+            List<FolderReference> dest = new List<FolderReference> { Ref(FolderType.FolderA) };
+
+            Assert.Equal(ResultCode.SUCCESS, Download(AsyncCommand.DownloadFromDevice, src, dest, null));
+            Assert.Equal(new[] { "a.dss" }, List(FolderType.FolderA).Select(i => i.FileName));
+
+            this.Recording("DSS_FLDA", "c.dss", "CAROL");
+            Assert.Equal(ResultCode.SUCCESS, Download(AsyncCommand.AutoDownloadFromDevice, src, dest, null));
+            Assert.Equal(new[] { "a.dss", "c.dss" }, List(FolderType.FolderA).Select(i => i.FileName).OrderBy(n => n));
+            Assert.Empty(List(FolderType.FolderB));
+        }
+
+        [Fact]
+        public void AFolderThatCannotBeWrittenIsWatchedAgainAfterTheDownload()
+        {
+            this.Recording("DSS_FLDA", "a.dss", "ALICE");
+            this.Start();
+            FolderReference src = this.Source("DSS_FLDA", FolderType.FolderA);
+            List<DictationReference> items;
+            FileOperation.Instance.GetAllDictations(src, null, out items);
+            Directory.Delete(Path.GetDirectoryName(this.Pc("Folder A", "a.dss")));
+
+            Assert.Equal(ResultCode.SUCCESS, Download(AsyncCommand.DownloadFilesFromDevice, new List<FolderReference> { src }, new List<FolderReference> { Ref(FolderType.FolderA) }, items, false));
+
+            Assert.True(FileOperation.Instance.Processor.GetFolderFromPath(Ref(FolderType.FolderA).IDString).IsWatching);
+        }
+
+        [Fact]
         public void AFileAlreadyDownloadedIsNotCopiedAgain()
         {
             this.Recording("DSS_FLDA", "a.dss", "ALICE");

@@ -460,7 +460,7 @@ namespace DSS.FileOperationLib.CommandProc {
                                 enableDestFolder = true;
                             }
                             Logging.Debug(className, "GetDownloadDicataionItem", string.Format("通常のDL先( {0} ) は {1}", 
-                                downloadParam.DestFolderList[i].FolderType, enableDestFolder));
+                                (i < downloadParam.DestFolderList.Count) ? (object)downloadParam.DestFolderList[i].FolderType : "-", enableDestFolder));
                         }
                         else {
                             Logging.Debug(className, "GetDownloadDicataionItem", "AdvancedDownloadの指定先が有効か判定します");
@@ -597,6 +597,10 @@ namespace DSS.FileOperationLib.CommandProc {
                         continue;
                     }
                     if (this.CheckFolderAccess(currentFolder.TargetPath) == false) {
+                        currentFolder.ResumeWatch();
+                        if (currentBackupFolder != null) {
+                            currentBackupFolder.ResumeWatch();
+                        }
                         continue;
                     }
 
@@ -912,12 +916,17 @@ namespace DSS.FileOperationLib.CommandProc {
                         DictationXMLLib.DictationXML editfile = new DictationXMLLib.DictationXML(destPath, newItem.ObjectKind);
                         // The XML file is locked for the duration of the save.
                         editfile.Lock();
-                        editfile.SaveAll(newItem);
-                        editfile.Unlock();
+                        try {
+                            editfile.SaveAll(newItem);
+                        }
+                        finally {
+                            editfile.Unlock();
+                        }
                     }
                 }
                 catch (Exception e) {
                     Logging.Error(className, "DownloadDictationItemWithoutConvert", string.Empty, e);
+                    ret = ResultCode.FILE_OPE_FILE_OPERATION_UNKNOWN_ERROR;
                 }
             }
             finally {
@@ -1018,16 +1027,20 @@ namespace DSS.FileOperationLib.CommandProc {
                     }
                     DictationXMLLib.DictationXML xml = new DictationXMLLib.DictationXML(newItem.FilePath, newItem.ObjectKind);
                     xml.Lock();
-                    // History and dates are written only if the management file loads; otherwise
-                    // the XML is left unchanged.
-                    if (xml.LoadFromManageFile() == true) {
-                        xml.CreatedDate = newItem.CreatedDate;
-                        xml.CompletedDate = newItem.CompletedDate;
-                        xml.EditHistory = newItem.EditHistory;
-                        xml.ValidateDictationXML("DownloadDictationItemWithConvert");
-                        xml.Save(newItem);
+                    try {
+                        // History and dates are written only if the management file loads;
+                        // otherwise the XML is left unchanged.
+                        if (xml.LoadFromManageFile() == true) {
+                            xml.CreatedDate = newItem.CreatedDate;
+                            xml.CompletedDate = newItem.CompletedDate;
+                            xml.EditHistory = newItem.EditHistory;
+                            xml.ValidateDictationXML("DownloadDictationItemWithConvert");
+                            xml.Save(newItem);
+                        }
                     }
-                    xml.Unlock();
+                    finally {
+                        xml.Unlock();
+                    }
                 }
                 else {
                     // On failure the temporary copy is removed.
@@ -1454,7 +1467,7 @@ namespace DSS.FileOperationLib.CommandProc {
                     // itemCountInFolder. For example, counts [2, 3] mean entries 0–1 belong to
                     // folder 0 and entries 2–4 to folder 1. This only holds because
                     // SortDictationSelect never moves an item across a folder-type boundary.
-                    for (int j = 0; j < itemCountInFolder[i]; ++j)
+                    for (int j = 0; i < itemCountInFolder.Count && j < itemCountInFolder[i]; ++j)
                     {
                         if (totalList[idxTotalList].Select)
                         {
